@@ -1,0 +1,61 @@
+using System;
+using System.Threading;
+using LandaTia.Core;
+using LandaTia.Core.Actions;
+using LandaTia.Core.Eventing;
+using LandaTia.Core.Media;
+using LandaTia.Video.Interfaces;
+using LandaTia.Video.Oscar;
+
+namespace LandaTia.Video
+{
+    public class OscarContextContainer : IOscarContextContainer, IDisposable
+    {
+        OscarContext oscarContext;
+        readonly Thread reactorThread;
+        bool started;
+        
+        public IOscarContext OscarContext
+        {
+            get { return oscarContext; }
+        }
+
+        public IVolumeControl VolumeControl
+        {
+            get { return oscarContext; }
+        }
+
+        public void Start()
+        {
+            // The flag stops a second Start from reaching Thread.Start, which would throw because
+            // a thread can run only once.
+            if (!started)
+            {
+                reactorThread.Start();
+                started = true;
+            }
+        }
+
+        public void Stop()
+        {
+            if (started)
+            {
+                // The context has to be stopped before the Join, otherwise the reactor thread
+                // would never return and Join would block forever.
+                oscarContext.Stop();
+                reactorThread.Join();
+                started = false;
+            }
+        }
+
+        public void Dispose()
+        {
+            // Dispose does not call Stop; stop the container first if it was started.
+            if(oscarContext != null)
+            {
+                oscarContext.Dispose();
+                oscarContext = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace LandaTia.Video.Interfaces
+{
+	public interface IVolumeControl
+	{
+		double GlobalAudioVolume { set; get; }
+	}
+}

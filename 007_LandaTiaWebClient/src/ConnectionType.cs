@@ -1,0 +1,13 @@
+namespace LandaTia.WebClient
+{
+    /// <summary>
+    /// Describes how the client reaches the device.
+    /// </summary>
+    public enum ConnectionType
+    {
+        NotConnected,
+        Direct,
+        ManualNat,
+        Relay
+    }
+}

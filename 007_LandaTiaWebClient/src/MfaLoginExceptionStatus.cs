@@ -1,0 +1,11 @@
+namespace LandaTia.WebClient
+{
+    /// <summary>
+    /// The reason an MFA login could not finish.
+    /// </summary>
+    public enum MfaLoginExceptionStatus
+    {
+        MfaConfigRequired,
+        MfaCodeRequired
+    }
+}
