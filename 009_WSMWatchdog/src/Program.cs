@@ -246,6 +246,7 @@ namespace WSMWatchdog
 
 		public static void Main()
 		{
+			XmlConfigurator.Configure();
 			Log.Info(@"initialized logging");
 
             checkTimer.Elapsed += checkTimer_Callback;

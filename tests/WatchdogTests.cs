@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+namespace SpotMonitor.Tests
+{
+    /// <summary>
+    /// Runs the built WSMWatchdog.exe with a config of the test's own: the watched program is a copy of
+    /// /bin/cat under a unique name, the marker lies in a temporary folder and the test answers on
+    /// 127.0.0.1:8896 as the program's WatchdogServer would.
+    /// </summary>
+    public class WatchdogTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "wd" + Guid.NewGuid().ToString("N"));
+        private readonly string name = "wdt" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        private readonly string marker;
+        private Process watchdog;
+
+        public WatchdogTests()
+        {
+            string testBin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
+            string root = testBin;
+            while (!File.Exists(Path.Combine(root, "SpotMonitor.sln")))
+            {
+                root = Path.GetDirectoryName(root);
+            }
+            string built = Path.Combine(root, "009_WSMWatchdog", testBin.Substring(Path.Combine(root, "tests").Length + 1));
+            Directory.CreateDirectory(dir);
+            foreach (string file in Directory.GetFiles(built))
+            {
+                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            }
+            File.Copy("/bin/cat", Path.Combine(dir, name));
+
+            marker = Path.Combine(dir, "runwd");
+            string common = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            string relative = string.Concat(Enumerable.Repeat("..\\", common.Count(c => c == '/'))) + marker.TrimStart('/');
+            string config = File.ReadAllText(Path.Combine(dir, "WSMWatchdog.exe.config"));
+            config = Regex.Replace(config, "key=\"ExecutableName\" value=\"[^\"]*\"", "key=\"ExecutableName\" value=\"" + name + "\"");
+            config = Regex.Replace(config, "key=\"ApplicationName\" value=\"[^\"]*\"", "key=\"ApplicationName\" value=\"" + name + "\"");
+            config = Regex.Replace(config, "key=\"ProgramActiveFile\" value=\"[^\"]*\"", "key=\"ProgramActiveFile\" value=\"" + relative + "\"");
+            config = config.Replace("%envFolderPath{CommonApplicationData}\\Spot Monitor", dir);
+            File.WriteAllText(Path.Combine(dir, "WSMWatchdog.exe.config"), config);
+        }
+
+        public void Dispose()
+        {
+            if (watchdog != null && !watchdog.HasExited)
+            {
+                watchdog.Kill();
+            }
+            foreach (Process process in Process.GetProcesses().Where(p => Named(p, name)))
+            {
+                process.Kill();
+            }
+        }
+
+        private static bool Named(Process process, string processName)
+        {
+            try
+            {
+                return process.ProcessName == processName;
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
+        }
+
+        private Process StartWatched()
+        {
+            var info = new ProcessStartInfo(Path.Combine(dir, name)) { UseShellExecute = false, RedirectStandardInput = true };
+            return Process.Start(info);
+        }
+
+        private void StartWatchdog()
+        {
+            var info = new ProcessStartInfo("mono", Path.Combine(dir, "WSMWatchdog.exe"))
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                WorkingDirectory = dir
+            };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            watchdog = Process.Start(info);
+        }
+
+        private bool Running()
+        {
+            return Process.GetProcesses().Any(p => Named(p, name));
+        }
+
+        /// <summary>
+        /// Answers each SWSMCheck with the next reply; null closes the connection without one.
+        /// </summary>
+        private static BlockingCollection<string> Answer(TcpListener listener, params string[] replies)
+        {
+            var received = new BlockingCollection<string>();
+            new Thread(() =>
+            {
+                foreach (string reply in replies)
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        NetworkStream stream = client.GetStream();
+                        var buffer = new byte[1024];
+                        int length = stream.Read(buffer, 0, buffer.Length);
+                        if (reply != null)
+                        {
+                            byte[] bytes = Encoding.ASCII.GetBytes(reply);
+                            stream.Write(bytes, 0, bytes.Length);
+                        }
+                        received.Add(Encoding.ASCII.GetString(buffer, 0, length));
+                    }
+                }
+            }) { IsBackground = true }.Start();
+            return received;
+        }
+
+        private static void WaitFor(Func<bool> condition, int seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition() && DateTime.Now < end)
+            {
+                Thread.Sleep(200);
+            }
+        }
+
+        [Fact]
+        public void CheckCycleLeavesAnAnsweringProgramAndKillsItOnVideoLoss()
+        {
+            File.WriteAllText(marker, "");
+            Process watched = StartWatched();
+            var listener = new TcpListener(IPAddress.Loopback, 8896);
+            listener.Start();
+            try
+            {
+                BlockingCollection<string> received = Answer(listener, "SWSMOK\n", "SWSMVideoLoss\n");
+                StartWatchdog();
+
+                string check;
+                Assert.True(received.TryTake(out check, 20000));
+                Assert.Equal("SWSMCheck\n", check);
+                Thread.Sleep(1000);
+                Assert.False(watched.HasExited);
+
+                Assert.True(received.TryTake(out check, 20000));
+                Assert.True(watched.WaitForExit(5000));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void CheckCycleStartsAMissingProgramAndKillsOneThatGivesNoAnswer()
+        {
+            File.WriteAllText(marker, "");
+            var listener = new TcpListener(IPAddress.Loopback, 8896);
+            listener.Start();
+            try
+            {
+                BlockingCollection<string> received = Answer(listener, (string)null);
+                StartWatchdog();
+                WaitFor(Running, 20);
+                Assert.True(Running());
+
+                string check;
+                Assert.True(received.TryTake(out check, 20000));
+                WaitFor(() => !Running(), 5);
+                Assert.False(Running());
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void WithoutTheMarkerNothingIsStarted()
+        {
+            StartWatchdog();
+            Thread.Sleep(13000);
+            Assert.False(watchdog.HasExited);
+            Assert.False(Running());
+        }
+    }
+}
