@@ -26,13 +26,7 @@ namespace SpotMonitor.Tests
 
         public WatchdogTests()
         {
-            string testBin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
-            string root = testBin;
-            while (!File.Exists(Path.Combine(root, "SpotMonitor.sln")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
-            string built = Path.Combine(root, "009_WSMWatchdog", testBin.Substring(Path.Combine(root, "tests").Length + 1));
+            string built = BuiltPart.Folder("009_WSMWatchdog");
             Directory.CreateDirectory(dir);
             foreach (string file in Directory.GetFiles(built))
             {
@@ -61,6 +55,8 @@ namespace SpotMonitor.Tests
             {
                 process.Kill();
             }
+            watchdog?.WaitForExit(5000);
+            Directory.Delete(dir, true);
         }
 
         private static bool Named(Process process, string processName)
