@@ -1,4 +1,3 @@
-using LandaTia.Core.Actions;
 using LandaTia.Core.Network;
 using LandaTia.Video.Interfaces;
 using System.Windows;

@@ -1,9 +1,6 @@
 using System;
 using System.Threading;
 using LandaTia.Core;
-using LandaTia.Core.Actions;
-using LandaTia.Core.Eventing;
-using LandaTia.Core.Media;
 using LandaTia.Video.Interfaces;
 using LandaTia.Video.Oscar;
 
@@ -14,6 +11,13 @@ namespace LandaTia.Video
         OscarContext oscarContext;
         readonly Thread reactorThread;
         bool started;
+
+        public OscarContextContainer()
+        {
+            // The context's Run blocks until Stop, so it gets a thread of its own.
+            oscarContext = new OscarContext();
+            reactorThread = new Thread(oscarContext.Run) { IsBackground = true, Name = "OscarContext" };
+        }
         
         public IOscarContext OscarContext
         {

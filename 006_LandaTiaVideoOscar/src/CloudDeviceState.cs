@@ -8,6 +8,12 @@ namespace LandaTia.Video.Oscar
     public class CloudDeviceState : IDisposable
     {
         private readonly DeviceConnection deviceConn;
+
+        public CloudDeviceState(DeviceConnection deviceConn)
+        {
+            this.deviceConn = deviceConn;
+        }
+
         /// <summary>
         /// Gives the caller a new DeviceConnection built from deviceConn, which the caller then
         /// owns and must dispose. This state keeps its own instance.

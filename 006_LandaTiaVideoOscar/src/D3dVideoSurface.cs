@@ -2,6 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
+using System.Windows;
 using LandaTia.Video.Interfaces;
 
 namespace LandaTia.Video.Oscar
@@ -13,6 +14,52 @@ namespace LandaTia.Video.Oscar
         private TimeSpan maxRenderDelay;
 
         private readonly NativeSurface nativeSurface;
+
+        public D3dVideoSurface(IOscarContext context, int viewWidth, int viewHeight)
+        {
+            this.oscarContext = (OscarContext)context;
+            this.nativeSurface = new NativeSurface(viewWidth, viewHeight);
+        }
+
+        /// <summary>
+        /// Creates the Direct3D surface; without a device the pointer stays zero.
+        /// </summary>
+        public virtual void Initialize()
+        {
+            GC.KeepAlive(this);
+        }
+
+        public virtual IVideoPane CreatePane()
+        {
+            var pane = new VideoPane(this.oscarContext);
+            this.nativeSurface.op_MemberSelection().Panes.Add(pane.NativeStream);
+            return pane;
+        }
+
+        /// <summary>
+        /// The pane leaves the surface and its stream is disconnected.
+        /// </summary>
+        public virtual void RemovePane(IVideoPane pane)
+        {
+            var videoPane = (VideoPane)pane;
+            this.nativeSurface.op_MemberSelection().Panes.Remove(videoPane.NativeStream);
+            videoPane.Disconnect();
+        }
+
+        public virtual void Render()
+        {
+            this.Render(DateTime.Now);
+        }
+
+        public virtual void Render(DateTime presentationTime)
+        {
+            this.nativeSurface.op_MemberSelection().Render(presentationTime);
+        }
+
+        public virtual void Resize(Size size)
+        {
+            this.nativeSurface.op_MemberSelection().Size = size;
+        }
 
         private void CriticalDispose()
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using LandaTia.Video.Interfaces;
-using LandaTia.Core.Extensions;
 using System.Runtime.ExceptionServices;
 
 namespace LandaTia.Video.Oscar

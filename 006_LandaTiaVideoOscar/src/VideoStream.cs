@@ -43,6 +43,58 @@ namespace LandaTia.Video.Oscar
 
         protected VideoStatusDelegateAdapter videoStatusChangedDelegateAdapter;
 
+        protected VideoStream(OscarContext oscarContext)
+        {
+            this.oscarContext = oscarContext;
+            this.videoStatusChangedDelegateAdapter = new VideoStatusDelegateAdapter(onVideoStatusChanged);
+            this.nativeStream = new NativeVideoStream(this.videoStatusChangedDelegateAdapter);
+            this.videoDisplay = new NativeVideoDisplay(this.nativeStream.op_MemberSelection());
+        }
+
+        internal EngineStream NativeStream
+        {
+            get { return this.nativeStream.op_MemberSelection(); }
+        }
+
+        /// <summary>
+        /// Connects straight to the recorder; the stream token is asked for by camera and endpoint.
+        /// </summary>
+        public virtual void Connect(System.Net.IPEndPoint nvrEndPoint, bool secure, string cameraId, string streamName, Uri rtspUrl, uint syncId)
+        {
+            this.Connect(this.oscarContext.StreamTokenRequesterFactory.createRequester(cameraId, nvrEndPoint),
+                new EngineDevice(nvrEndPoint, secure), cameraId, streamName, rtspUrl);
+        }
+
+        /// <summary>
+        /// Connects through the cloud session; the stream token is asked for by camera and device.
+        /// </summary>
+        public virtual void Connect(ICloudSession cloudSession, string deviceId, string companyId, string cameraId, string streamName, Uri rtspUrl, uint syncId)
+        {
+            this.Connect(this.oscarContext.StreamTokenRequesterFactory.createRequester(cameraId, deviceId),
+                new EngineDevice(deviceId, companyId), cameraId, streamName, rtspUrl);
+        }
+
+        private void Connect(IStreamTokenRequester requester, EngineDevice device, string cameraId, string streamName, Uri rtspUrl)
+        {
+            if (this.streamController != null)
+            {
+                this.streamController.Dispose();
+            }
+            this.streamController = new OspStreamController(this.oscarContext, this.nativeStream, requester);
+            Logging.Write("stream", LogLevel.Info, 0, string.Format("Connecting camera {0} stream {1}", cameraId, streamName));
+            this.nativeStream.op_MemberSelection().Connect(this.streamController.RequesterStub, device, cameraId, streamName, rtspUrl);
+        }
+
+        public virtual void Disconnect()
+        {
+            this.nativeStream.op_MemberSelection().Disconnect();
+        }
+
+        public virtual void SwitchLiveStream(Uri rtspUrl)
+        {
+            this.nativeStream.op_MemberSelection().SwitchLiveStream(rtspUrl);
+        }
+
         public abstract IFisheyeControl EnableFisheye();
 
         public abstract void DisableFisheye();
