@@ -14,6 +14,7 @@ namespace SpotMonitor.Tests
     /// <summary>
     /// The video stack as the program joins it, on the stand-in of the native engine.
     /// </summary>
+    [Collection("video log")]
     public class VideoTests : IDisposable
     {
         private readonly OscarContextContainer container = new OscarContextContainer();

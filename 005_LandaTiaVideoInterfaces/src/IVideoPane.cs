@@ -22,7 +22,9 @@ namespace LandaTia.Video.Interfaces
 		SenderError = 4,
 		DecodeError = 5,
 		NotAuthorized = 6,
-		StreamLimitReached = 7
+		StreamLimitReached = 7,
+		UTCMismatch = 8,
+		NoStreamData = 9
 	}
 
 	public interface IVideoPane : IVideoStream, IDisposable

@@ -32,7 +32,7 @@ namespace WinSpotMonitor
 
         public async Task<bool> GetCameras(IWebServiceClient client)
         {
-            Stream response = await WebClientUtils.GetResponseStream(client, RequestType.Api, "/cameras", cancelToken);
+            Stream response = await WebClientUtils.GetResponseStream(client, RequestType.ApiCall, "/cameras", cancelToken);
 
             // create a Json serializer for the type you want to deserialize
             DataContractJsonSerializer serializer = new DataContractJsonSerializer(cameras.GetType());
@@ -50,7 +50,7 @@ namespace WinSpotMonitor
         /// </summary>
         public async Task<bool> GetCameras(IWebServiceClient client, string deviceId)
         {
-            Stream response = await WebClientUtils.GetResponseStream(client, RequestType.Api,
+            Stream response = await WebClientUtils.GetResponseStream(client, RequestType.ApiCall,
                 string.Format("/device/{0}/cameras", deviceId), cancelToken);
 
             // create a Json serializer for the type you want to deserialize
@@ -66,7 +66,7 @@ namespace WinSpotMonitor
         /// </summary>
         public async static Task<string> GetNvrVersion(IWebServiceClient client)
         {
-            var version = await WebClientUtils.GetResponseString(client, RequestType.Api, "/version");
+            var version = await WebClientUtils.GetResponseString(client, RequestType.ApiCall, "/version", CancellationToken.None);
 
             return version;
         }
@@ -77,7 +77,7 @@ namespace WinSpotMonitor
             // empty rather than stale.
             companies = new CompanyInfoDef();
 
-            Stream response = await WebClientUtils.GetResponseStream(client, RequestType.Api, "/companies", cancelToken);
+            Stream response = await WebClientUtils.GetResponseStream(client, RequestType.ApiCall, "/companies", cancelToken);
 
             // create a Json serializer for the type you want to deserialize
             DataContractJsonSerializer serializer = new DataContractJsonSerializer(companies.GetType());
@@ -90,7 +90,7 @@ namespace WinSpotMonitor
             // Reset before the request, so if it fails, Devices is left empty rather than stale.
             devices = new CompanyDevicesDef();
 
-            Stream response = await WebClientUtils.GetResponseStream(client, RequestType.Api, "/devices", cancelToken);
+            Stream response = await WebClientUtils.GetResponseStream(client, RequestType.ApiCall, "/devices", cancelToken);
 
             // create a Json serializer for the type you want to deserialize
             DataContractJsonSerializer serializer = new DataContractJsonSerializer(devices.GetType());

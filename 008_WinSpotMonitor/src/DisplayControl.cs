@@ -90,7 +90,7 @@ namespace WinSpotMonitor
         {
             foreach (ICameraVideoViewModel cam in cameraVideos)
             {
-                if (cam.GetVideoStatus() == MediaStatus.Playing)
+                if (cam.GetVideoStatus() == MediaStatus.MediaPresent)
                 {
                     lastVideoDateTime = DateTime.Now;
                 }
@@ -279,7 +279,7 @@ namespace WinSpotMonitor
             {
                 currentHost.SecureHttp = config.IsHttps;
                 currentHost.Port = config.Port;
-                if (config.ConnectionType == ConnectType.Local)
+                if (config.ConnectionType == ConnectType.Localhost)
                 {
                     currentHost.HostName = "127.0.0.1";
                     currentHost.ResolvedIpAddress = "127.0.0.1";
@@ -319,7 +319,7 @@ namespace WinSpotMonitor
                 {
                     // Any stream name containing "high", in any case, selects the high stream;
                     // everything else uses the low stream.
-                    StreamName stream = camera.StreamName.ToLower().Contains("high") ? StreamName.High : StreamName.Low;
+                    StreamName stream = camera.StreamName.ToLower().Contains("high") ? StreamName.HIGH_QUALITY : StreamName.LOW_QUALITY;
                     currentVideoViewModel.StartStreaming(dvrInfo.Cameras.Where(c => c.Id == camera.Id).FirstOrDefault(),
                                                          stream,
                                                          dvrInfo,
@@ -488,7 +488,7 @@ namespace WinSpotMonitor
 
             foreach (var camera in config.Displays[displayNum].Panes[currentPaneIndex].Cameras)
             {
-                StreamName stream = camera.StreamName.ToLower().Contains("high") ? StreamName.High : StreamName.Low;
+                StreamName stream = camera.StreamName.ToLower().Contains("high") ? StreamName.HIGH_QUALITY : StreamName.LOW_QUALITY;
                 currentVideoViewModel.StartStreaming(dvrInfo.Cameras.Where(c => c.Id == camera.Id).FirstOrDefault(),
                                                      stream,
                                                      dvrInfo,

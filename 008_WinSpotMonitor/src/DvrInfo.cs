@@ -29,7 +29,7 @@ namespace WinSpotMonitor
         {
             Dvr = dvr;
             // Starting at Unknown is what makes the manager fetch this DVR on first request.
-            ConnectionType = VideoConnectionType.Invalid;
+            ConnectionType = VideoConnectionType.NotConnected;
             Status = ConnectionStatus.Unknown;
             Cameras = new List<ICameraData>();
         }

@@ -195,7 +195,7 @@ namespace WinSpotMonitor
                 var dvrInfo = await permissionRetriever.RetrieveDvrPermissionsAsync(dvr);
                 dvr.ClientConnectionType = client.ConnectionType;
                 // A local connection overwrites HostName with the address the client resolved.
-                if (client.ConnectionType == ConnectionType.Local)
+                if (client.ConnectionType == ConnectionType.Direct)
                 {
                     dvr.HostName = client.HostName;
                 }
@@ -223,7 +223,7 @@ namespace WinSpotMonitor
                         {
                             videoConnection = connectionTypeTask.Result;
                             // Only a peer result replaces the type; any other answer keeps Relay.
-                            if (videoConnection == VideoConnectionType.PeerToPeer)
+                            if (videoConnection == VideoConnectionType.Peer2Peer)
                             {
                                 data.DvrInfo.ConnectionType = videoConnection;
                             }
@@ -328,17 +328,17 @@ namespace WinSpotMonitor
         {
             if (!dvr.IsFromCloud)
             {
-                return VideoConnectionType.Basic;
+                return VideoConnectionType.Direct;
             }
 
             switch (connType)
             {
-                case ConnectionType.Unknown:
-                    return VideoConnectionType.Invalid;
+                case ConnectionType.NotConnected:
+                    return VideoConnectionType.NotConnected;
                 case ConnectionType.Relay:
                     return VideoConnectionType.Relay;
-                case ConnectionType.Cloud:
-                    return VideoConnectionType.Cloud;
+                case ConnectionType.ManualNat:
+                    return VideoConnectionType.ManualNat;
             }
 
             return VideoConnectionType.Local;

@@ -33,8 +33,7 @@ using LandaTia.Core.Network;
 using LandaTia.Core.Exec;
 using WinSpotMonitor.Network;
 using WinSpotMonitor.ViewModels;
-using Constants = WinSpotMonitor.Model.Constants;
-using WinSpotMonitor.ViewModels.MainViews.Settings;
+using Constants = WinSpotMonitor.Constants;
 using WinSpotMonitor.Model;
 using LandaTia.Video;
 using LandaTia.Video.Oscar;
@@ -175,7 +174,7 @@ namespace WinSpotMonitor
             // End Borderless Window Support
 
             Logging.AddWinDbgWriter();
-            Logging.SetLogLevel(LogLevel.DEBUG);
+            Logging.SetLogLevel(LogLevel.Debug);
 
             sessionHeaders = new SessionHeaders(configData.ApplicationCloudIdentifier, configData.Version);
 

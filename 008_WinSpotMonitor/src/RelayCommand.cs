@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows.Input;
 using WinSpotMonitor.Interfaces;
-using WinSpotMonitor.Windows;
 
 namespace WinSpotMonitor
 {

@@ -53,7 +53,7 @@ namespace WinSpotMonitor
 
             // The continuation runs whether the request faulted or not; HandleResponse sees
             // failures through Result throwing.
-            WebClientUtils.GetResponseString(client, RequestType.Cloud, string.Format(CameraPathFormat, cameraId), cancelToken)
+            WebClientUtils.GetResponseString(client, RequestType.ApiCall, string.Format(CameraPathFormat, cameraId), cancelToken)
                 .ContinueWith(task => HandleResponse(task, callback), taskScheduler);
         }
 

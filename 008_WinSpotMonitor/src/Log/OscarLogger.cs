@@ -126,7 +126,7 @@ namespace WinSpotMonitor.Log
                     logger.Warn(umMsg.ToString());
                     break;
                 // The library's Normal level has no log4net match and is logged as Info.
-                case LogLevel.Normal:
+                case LogLevel.Notice:
                 case LogLevel.Info:
                     logger.Info(umMsg.ToString());
                     break;

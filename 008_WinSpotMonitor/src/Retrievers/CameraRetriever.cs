@@ -38,7 +38,7 @@ namespace WinSpotMonitor.Retrievers
             List<ICameraData> cameras = null;
             try
             {
-                cameras = ParseCamerasResponse(await WebClientUtils.GetResponseString(client.WebServiceClient, RequestType.GetJson, CamerasPath, cancelToken), dvr);
+                cameras = ParseCamerasResponse(await WebClientUtils.GetResponseString(client.WebServiceClient, RequestType.ApiCall, CamerasPath, cancelToken), dvr);
             }
             catch (Exception e)
             {

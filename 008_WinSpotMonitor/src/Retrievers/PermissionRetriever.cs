@@ -53,7 +53,7 @@ namespace WinSpotMonitor.Retrievers
             ConnectionStatus cs;
             try
             {
-                response = await WebClientUtils.GetResponseString(client.WebServiceClient, RequestType.GetJson, PermissionsPath, cancelToken);
+                response = await WebClientUtils.GetResponseString(client.WebServiceClient, RequestType.ApiCall, PermissionsPath, cancelToken);
                 cs = ConnectionStatus.Valid;
             }
             catch (Exception e)

@@ -96,7 +96,7 @@ namespace WinSpotMonitor.Retrievers
             var tryNum = 1;
             while (tryNum <= ReattemptTimes)
             {
-                var jsonTask = WebClientUtils.GetResponseString(client, RequestType.GetJson, String.Format(CameraPathFormat, cameraId), cancelToken);
+                var jsonTask = WebClientUtils.GetResponseString(client, RequestType.ApiCall, String.Format(CameraPathFormat, cameraId), cancelToken);
 
                 var success = false;
                 bool finalTry = tryNum == ReattemptTimes;

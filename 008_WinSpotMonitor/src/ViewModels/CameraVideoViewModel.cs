@@ -129,6 +129,11 @@ namespace WinSpotMonitor.ViewModels
             get { return osdViewModel; }
         }
 
+        public MediaFormat MediaFormat
+        {
+            get { return videoPane == null ? null : new MediaFormat(videoPane.VideoCodecType, videoPane.Resolution); }
+        }
+
         public OsdSettingsViewModel OsdSettingsViewModel
         {
             get { return osdSettingsViewModel; }
@@ -184,7 +189,7 @@ namespace WinSpotMonitor.ViewModels
                 }
                 // Streaming starts only when nothing is showing yet, so a repeated Show does not
                 // restart a live stream.
-                if(camera != null && StreamInfo != null && HasDvrVideoPermission() && camera.Status == CameraStatus.Valid && videoPane.VideoStatus != MediaStatus.IsShowingVideo)
+                if(camera != null && StreamInfo != null && HasDvrVideoPermission() && camera.Status == CameraStatus.Ok && videoPane.VideoStatus != MediaStatus.MediaPresent)
                 { 
                     StartStreamingDisplay();
                 }
@@ -202,7 +207,7 @@ namespace WinSpotMonitor.ViewModels
                 // A pane that is idle or in error is restarted with the last camera, stream and
                 // DVR info; when no camera is loaded, StartVideoStreaming returns without doing
                 // anything.
-                if (HasError || videoPane.VideoStatus == MediaStatus.IsIdle)
+                if (HasError || videoPane.VideoStatus == MediaStatus.Idle)
                 {
                     StartVideoStreaming(camera, currentStreamName, DvrInfo);
                 }
@@ -223,7 +228,7 @@ namespace WinSpotMonitor.ViewModels
         {
             // Nothing happens unless the DVR connection is valid, so the current camera stays as
             // it is.
-            if (cameraDvrInfo == null || cameraDvrInfo.Status != LandaTia.WebClient.ConnectionStatus.Valid)
+            if (cameraDvrInfo == null || cameraDvrInfo.Status != WinSpotMonitor.ConnectionStatus.Valid)
                 return;
             lock (cameraLock)
             {
@@ -268,7 +273,7 @@ namespace WinSpotMonitor.ViewModels
             camera = cameraToStreamLater;
             cameraState = camera.State;
             osdViewModel.CameraName = camera.Name;
-            osdViewModel.ShowRelayError = DvrInfo.ConnectionType.Equals(VideoConnectionType.Cloud);
+            osdViewModel.ShowRelayError = DvrInfo.ConnectionType.Equals(VideoConnectionType.ManualNat);
             currentStreamName = streamName;
             // StreamInfo becomes null when the camera is out of service or has no stream with this
             // name, and an error is set instead.
@@ -327,7 +332,7 @@ namespace WinSpotMonitor.ViewModels
                             {
                                 // A pane that is already playing switches URL in place; otherwise
                                 // a full start is made.
-                                if(videoPane.VideoStatus == MediaStatus.IsShowingVideo)
+                                if(videoPane.VideoStatus == MediaStatus.MediaPresent)
                                     videoPane.SwitchLiveStream(StreamInfo.RtspUrl); 
                                 else
                                     StartVideoStreaming(camera,streamName,DvrInfo);
@@ -352,7 +357,7 @@ namespace WinSpotMonitor.ViewModels
             lock (cameraLock)
             {
                 DvrInfo = updatedDvrInfo;
-                if (DvrInfo.Status == LandaTia.WebClient.ConnectionStatus.Valid)
+                if (DvrInfo.Status == WinSpotMonitor.ConnectionStatus.Valid)
                 {
                     if (HasError)
                     {
@@ -412,7 +417,7 @@ namespace WinSpotMonitor.ViewModels
 
         public event EventHandler<VideoDisplayStateEventArgs> VideoDisplayStateChanged;
 
-        private void OnDvrStatusChanged(object sender, LandaTia.WebClient.ConnectionStatus connectionStatus)
+        private void OnDvrStatusChanged(object sender, WinSpotMonitor.ConnectionStatus connectionStatus)
         {
             lock (cameraLock)
             {
@@ -440,7 +445,7 @@ namespace WinSpotMonitor.ViewModels
                         RemoveCamera();
                     }
                 }
-                if (connectionStatus != LandaTia.WebClient.ConnectionStatus.Valid)
+                if (connectionStatus != WinSpotMonitor.ConnectionStatus.Valid)
                 {
                     // Every connection status other than Valid is shown with the UTCMismatch error
                     // text.
@@ -472,7 +477,7 @@ namespace WinSpotMonitor.ViewModels
                     {
                         CameraStatusError();
                     }
-                    else if (camera.Status == CameraStatus.Valid && videoPane.VideoStatus == MediaStatus.IsShowingVideo)
+                    else if (camera.Status == CameraStatus.Ok && videoPane.VideoStatus == MediaStatus.MediaPresent)
                     {
                         EventNotifier.NotifyEvent(this, VideoDisplayStateChanged, new VideoDisplayStateEventArgs(camera.Id, VideoDisplayState.VideoShowing));
                         ClearError();
@@ -512,12 +517,12 @@ namespace WinSpotMonitor.ViewModels
                     // A local connection streams straight from the DVR address in StreamInfo; any
                     // other defined type goes through the cloud device and company ids. With an
                     // Undefined type no attempt is made, and message stays null.
-                    if (dvr.ClientConnectionType == LandaTia.WebClient.ConnectionType.LocalConnect)
+                    if (dvr.ClientConnectionType == LandaTia.WebClient.ConnectionType.Direct)
                     {
                         Log.DebugFormat("Attempting {0} connection for streaming from {1} ({2}).", dvr.ClientConnectionType, camera.Name, camera.Id);
                         message = display.StartStreaming(StreamInfo, videoPane, dvrInfoManager.GetDvrSyncId(dvr));
                     }
-                    else if (dvr.ClientConnectionType != LandaTia.WebClient.ConnectionType.Undefined)
+                    else if (dvr.ClientConnectionType != LandaTia.WebClient.ConnectionType.NotConnected)
                     {
                         Log.DebugFormat("Attempting {0} connection for streaming from {1} ({2}) for device {3}.", dvr.ClientConnectionType, camera.Name, camera.Id, dvr.CloudId);
                         message = display.StartStreaming(dvr.CloudId, dvr.CompanyId, StreamInfo, videoPane,dvrInfoManager.GetDvrSyncId(dvr));
@@ -525,8 +530,8 @@ namespace WinSpotMonitor.ViewModels
 
                     // The error is cleared only when the start succeeded and the pane already
                     // reports video; otherwise the later status callback handles it.
-                    if (message == null && camera.Status == CameraStatus.Valid &&
-                        videoPane != null && videoPane.VideoStatus == MediaStatus.IsShowingVideo)
+                    if (message == null && camera.Status == CameraStatus.Ok &&
+                        videoPane != null && videoPane.VideoStatus == MediaStatus.MediaPresent)
                     {
                         ClearError();
                         EventNotifier.NotifyEvent(this,VideoDisplayStateChanged, new VideoDisplayStateEventArgs(camera.Id, VideoDisplayState.VideoShowing));
@@ -537,7 +542,7 @@ namespace WinSpotMonitor.ViewModels
                         Log.Error(string.Format("Error Starting video Streaming: {0}", message));
 
                     }
-                    else if (camera.Status != CameraStatus.Valid)
+                    else if (camera.Status != CameraStatus.Ok)
                     {
                         CameraStatusError();
                     }
@@ -653,12 +658,12 @@ namespace WinSpotMonitor.ViewModels
             if (videoPane != null)
             {
                 // The gap flag follows every status change, including leaving a gap.
-                IsInGap = videoPane.VideoStatus == MediaStatus.IsInAGapInVideo;
-                if (videoPane.VideoStatus == MediaStatus.IsDisconnected)
+                IsInGap = videoPane.VideoStatus == MediaStatus.NoMediaPresent;
+                if (videoPane.VideoStatus == MediaStatus.Error)
                 {
                     SetError(videoPane.VideoErrorType);
                 }
-                else if (camera != null && camera.Status == CameraStatus.Valid && videoPane.VideoStatus == MediaStatus.IsShowingVideo)
+                else if (camera != null && camera.Status == CameraStatus.Ok && videoPane.VideoStatus == MediaStatus.MediaPresent)
                 {
                     EventNotifier.NotifyEvent(this, VideoDisplayStateChanged, new VideoDisplayStateEventArgs(camera.Id, VideoDisplayState.VideoShowing));
                     ClearError();
@@ -669,7 +674,7 @@ namespace WinSpotMonitor.ViewModels
         private void SetError(MediaErrorType videoErrorType)
         {
             // Unknown errors are shown with the UTCMismatch text.
-            SetError(videoErrorType.Equals(MediaErrorType.Unknown) ? MediaErrorType.UTCMismatch.ToString() : videoErrorType.ToString());
+            SetError(videoErrorType.Equals(MediaErrorType.UnknownError) ? MediaErrorType.UTCMismatch.ToString() : videoErrorType.ToString());
         }
 
         private void Disconnect()

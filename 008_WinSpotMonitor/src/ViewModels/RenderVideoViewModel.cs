@@ -9,7 +9,6 @@ using LandaTia.Core.Exec;
 using LandaTia.Video;
 using LandaTia.Video.Interfaces;
 using WinSpotMonitor.Model;
-using WinSpotMonitor.Utilities;
 using WinSpotMonitor.VisualState;
 using WinSpotMonitor.ViewModels.Interfaces;
 

@@ -28,7 +28,7 @@ namespace WinSpotMonitor.Network.Interfaces
         /// <summary>
         /// The connection status for this DVR.
         /// </summary>
-        ConnectionStatus ConnectionStatus { get; }
+        WinSpotMonitor.ConnectionStatus ConnectionStatus { get; }
 
         /// <summary>
         /// Invoked when the connection status changes.

@@ -1,0 +1,102 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using log4net;
+using log4net.Appender;
+using log4net.Core;
+using LandaTia.Video.Interfaces;
+using LandaTia.Video.Oscar;
+using Microsoft.Shell;
+using WinSpotMonitor.Log;
+using Xunit;
+
+namespace SpotMonitor.Tests
+{
+    /// <summary>
+    /// The start of the program beneath its WPF parts: logging from log.config, the single instance.
+    /// </summary>
+    [Collection("video log")]
+    public class ProgramStartTests
+    {
+        private const string LogConfig =
+            "<log4net><appender name=\"Memory\" type=\"log4net.Appender.MemoryAppender\" />" +
+            "<root><level value=\"DEBUG\" /><appender-ref ref=\"Memory\" /></root>" +
+            "<logger name=\"oecore\"><level value=\"{0}\" /></logger></log4net>";
+
+        private class App : ISingleInstanceApp
+        {
+            public bool SignalExternalCommandLineArgs(System.Collections.Generic.IList<string> args)
+            {
+                return true;
+            }
+        }
+
+        private static LoggingEvent[] Logged(string message)
+        {
+            var memory = (MemoryAppender)LogManager.GetRepository().GetAppenders().Single(a => a is MemoryAppender);
+            return memory.GetEvents().Where(e => e.RenderedMessage.EndsWith(message)).ToArray();
+        }
+
+        [Fact]
+        public void LogConfigConfiguresLog4netAndTheVideoLibraryLogAndIsReloadedWhenChanged()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string path = Path.Combine(dir, "log.config");
+            File.WriteAllText(path, string.Format(LogConfig, "INFO"));
+            LogConfigMonitor monitor = null;
+            try
+            {
+                monitor = new LogConfigMonitor(path);
+                Logging.Write("net", LogLevel.Info, 3, "first");
+                Logging.Write("net", LogLevel.Debug, 3, "hidden");
+                LoggingEvent logged = Logged("first").Single();
+                Assert.Equal("oecore.net", logged.LoggerName);
+                Assert.Equal(Level.Info, logged.Level);
+                Assert.Equal("[net:3] first", logged.RenderedMessage);
+                Assert.Empty(Logged("hidden"));
+
+                File.WriteAllText(path, string.Format(LogConfig, "ERROR"));
+                SpinWait.SpinUntil(() =>
+                {
+                    Logging.Write("net", LogLevel.Warning, 0, "probe");
+                    return Logged("probe").Length == 0;
+                }, 10000);
+                Logging.Write("net", LogLevel.Warning, 0, "after");
+                Logging.Write("net", LogLevel.Error, 0, "failure");
+                Assert.Empty(Logged("after"));
+                Assert.Equal(Level.Error, Logged("failure").Single().Level);
+            }
+            finally
+            {
+                if (monitor != null)
+                {
+                    monitor.Dispose();
+                }
+                Logging.ResetLogLevels();
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void OnlyTheFirstInstanceRunsAndALaterLaunchSignalsIt()
+        {
+            string unique = Guid.NewGuid().ToString();
+            Assert.True(SingleInstance<App>.InitializeAsFirstInstance(unique));
+            try
+            {
+                Stopwatch signal = Stopwatch.StartNew();
+                Assert.False(SingleInstance<App>.InitializeAsFirstInstance(unique));
+                Assert.True(signal.ElapsedMilliseconds < 4000);
+            }
+            finally
+            {
+                SingleInstance<App>.Cleanup();
+            }
+            Assert.True(SingleInstance<App>.InitializeAsFirstInstance(unique));
+            SingleInstance<App>.Cleanup();
+        }
+    }
+}
