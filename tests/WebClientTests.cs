@@ -118,21 +118,6 @@ namespace SpotMonitor.Tests
             Assert.IsAssignableFrom<OperationCanceledException>(Failure(() => request.GetResponseAsync(canceled.Token)));
         }
 
-        private class ShiftedClock : ITimeProvider
-        {
-            public TimeSpan Shift;
-
-            public DateTime Now
-            {
-                get { return DateTime.Now + Shift; }
-            }
-
-            public DateTime UtcNow
-            {
-                get { return DateTime.UtcNow + Shift; }
-            }
-        }
-
         [Fact]
         public void AnExpiredDeviceSessionIsRenewedOnlyAMinuteAfterTheLastLogin()
         {

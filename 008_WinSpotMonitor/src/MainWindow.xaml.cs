@@ -592,6 +592,9 @@ namespace WinSpotMonitor
                 }
 
                 cloudClientManager.AuthSession = userAuthenticator.AuthSession;
+                // The device clients capture the session they were built with; the next camera
+                // list builds them again with this sign-in's session.
+                clientManager = null;
                 await apiData.GetCompanies(cloudClientManager.GetRootCloudClient());
 
                 if (apiData.Companies.Companies.Count > 0)
