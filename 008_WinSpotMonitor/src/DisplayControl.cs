@@ -472,6 +472,7 @@ namespace WinSpotMonitor
             {
                 currentPaneIndex = 0;
             }
+            sequenceTimer.Interval = TimeSpan.FromSeconds(config.Displays[displayNum].Panes[currentPaneIndex].Delay);
 
             bool changeDivision = false;//used to prevent calls to changeDivision except when switching between to different divisions.
 

@@ -122,15 +122,15 @@ namespace WinSpotMonitor
                 case MessageClose:
                     //close program
                     message = System.Text.Encoding.ASCII.GetBytes(MessageAck); //tell DVR I received close message
-                    ParentWindow.UserClosing();
+                    // The window belongs to the UI thread; closing is queued there.
+                    ParentWindow.Dispatcher.BeginInvoke(new Action(ParentWindow.UserClosing));
                     break;
                 default:
             
                     break;
             }
 
-            // A close command's acknowledgement is written after UserClosing has been called on
-            // this callback thread.
+            // A close command's acknowledgement is written while UserClosing waits on the UI thread.
             netStream.Write(message, 0, message.Length);
             
             client.Close();

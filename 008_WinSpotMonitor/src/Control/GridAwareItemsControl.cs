@@ -5,7 +5,7 @@ using System.Windows.Data;
 namespace WinSpotMonitor.Control
 {
     /// <summary>
-    /// Grid.Row and Grid.Column set inside an item template are ignored because the item container
+    /// Grid.Row, Grid.Column and their spans set inside an item template are ignored because the item container
     /// is the Grid's direct child, so they are copied onto the container.
     /// </summary>
     public class GridAwareItemsControl : System.Windows.Controls.ItemsControl
@@ -25,6 +25,11 @@ namespace WinSpotMonitor.Control
 
             if (null != rowExpr) cp.SetBinding(Grid.RowProperty, rowExpr.ParentBinding);
             if (null != colExpr) cp.SetBinding(Grid.ColumnProperty, colExpr.ParentBinding);
+
+            BindingExpression rowSpanExpr = e.GetBindingExpression(Grid.RowSpanProperty);
+            BindingExpression colSpanExpr = e.GetBindingExpression(Grid.ColumnSpanProperty);
+            if (null != rowSpanExpr) cp.SetBinding(Grid.RowSpanProperty, rowSpanExpr.ParentBinding);
+            if (null != colSpanExpr) cp.SetBinding(Grid.ColumnSpanProperty, colSpanExpr.ParentBinding);
 
             return cp;
         }
