@@ -47,6 +47,11 @@ namespace SpotMonitor.Tests
                 reactor, server.Url);
         }
 
+        private DvrInfoManager InfoManager(DvrClientManager manager, string userName, ApiControls api)
+        {
+            return new DvrInfoManager(manager, new CameraRetriever(manager), new PermissionRetriever(manager), reactor, userName, null, api);
+        }
+
         private Dvr LocalDvr()
         {
             return new Dvr { HostName = "127.0.0.1", Port = server.Port, SecureHttp = false, UserName = "admin", Password = "dvrpass" };
@@ -127,8 +132,7 @@ namespace SpotMonitor.Tests
         public void DvrInformationAndStreamTokensForTheDisplays()
         {
             DvrClientManager manager = ClientManager(null);
-            var dvrInfoManager = new DvrInfoManager(manager, new CameraRetriever(manager), new PermissionRetriever(manager),
-                reactor, "admin", null, new ApiControls());
+            DvrInfoManager dvrInfoManager = InfoManager(manager, "admin", new ApiControls());
             Dvr dvr = LocalDvr();
             var changed = new ManualResetEventSlim();
             dvrInfoManager.RegisterStatusChanged(dvr, (s, status) => changed.Set());
@@ -155,8 +159,7 @@ namespace SpotMonitor.Tests
         public void ATokenRequestThatKeepsFailingIsAnsweredAsFailed()
         {
             DvrClientManager manager = ClientManager(null);
-            var dvrInfoManager = new DvrInfoManager(manager, new CameraRetriever(manager), new PermissionRetriever(manager),
-                reactor, "admin", null, new ApiControls());
+            DvrInfoManager dvrInfoManager = InfoManager(manager, "admin", new ApiControls());
             Dvr dvr = LocalDvr();
             dvrInfoManager.RetrieveDvrInfoAsync(dvr).Wait();
             dvr.Password = "changed";
@@ -178,8 +181,7 @@ namespace SpotMonitor.Tests
             var cloud = new CloudClientManager(new CloudClientFactory(server.Url, headers)) { AuthSession = authenticator.AuthSession };
             api.GetDevices(cloud.GetCloudClient("c1")).Wait();
             DvrClientManager manager = ClientManager(authenticator.AuthSession);
-            var dvrInfoManager = new DvrInfoManager(manager, new CameraRetriever(manager), new PermissionRetriever(manager),
-                reactor, "viewer@example.com", null, api);
+            DvrInfoManager dvrInfoManager = InfoManager(manager, "viewer@example.com", api);
 
             DvrInfo local = dvrInfoManager.RetrieveDvrInfoAsync(new Dvr { UserName = "viewer@example.com", CloudId = "d1", CompanyId = "c1" }).Result;
             Assert.Equal(ConnectionStatus.Valid, local.Status);
