@@ -103,24 +103,45 @@ namespace SpotMonitor.Tests
         }
 
         [Fact]
-        public void AWebServerThatIsNoRecorderAnswers404()
+        public void AWebServerThatIsNoRecorderIsReportedAsNone()
         {
+            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
             var listener = new HttpListener();
-            int port = server.Port + 7;
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    try
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        // No recorder API here: cameras are not found and the rest is a web page.
+                        context.Response.StatusCode = context.Request.Url.AbsolutePath == "/api/cameras" ? 404 : 200;
+                        byte[] page = System.Text.Encoding.UTF8.GetBytes("<html>not a recorder</html>");
+                        context.Response.OutputStream.Write(page, 0, page.Length);
+                        context.Response.Close();
+                    }
+                    catch (HttpListenerException)
+                    {
+                    }
+                }
+            }) { IsBackground = true }.Start();
             try
             {
-                listener.BeginGetContext(result =>
-                {
-                    HttpListenerResponse response = listener.EndGetContext(result).Response;
-                    response.StatusCode = 404;
-                    response.Close();
-                }, null);
                 var client = new DeviceClientFactory(TaskScheduler.Default, reactor.TimeProvider, null, headers)
                     .CreateDirectClient("127.0.0.1", port, false, new DotNetCredential("admin", "dvrpass"));
                 var error = Assert.Throws<AggregateException>(() => new ApiControls().GetCameras(client).Wait());
                 Assert.Contains("404", error.InnerException.Message);
+
+                DvrClientManager manager = ClientManager(null);
+                var dvr = new Dvr { HostName = "127.0.0.1", Port = port, SecureHttp = false, UserName = "admin", Password = "dvrpass" };
+                DvrInfo info = InfoManager(manager, "admin", new ApiControls()).RetrieveDvrInfoAsync(dvr).Result;
+                Assert.Equal(ConnectionStatus.Error, info.Status);
+                Assert.Empty(info.Cameras);
             }
             finally
             {

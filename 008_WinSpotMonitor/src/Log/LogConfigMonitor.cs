@@ -20,16 +20,23 @@ namespace WinSpotMonitor.Log
             oscarLogger.Initialize();
             Configure();
 
-            watcher = new FileSystemWatcher(configFile.DirectoryName, configFile.Name);
-            watcher.Changed += OnConfigFileChanged;
-            watcher.Created += OnConfigFileChanged;
-            watcher.Renamed += OnConfigFileChanged;
-            watcher.EnableRaisingEvents = true;
+            // Before the first run has created the program's folder there is nothing to watch.
+            if (Directory.Exists(configFile.DirectoryName))
+            {
+                watcher = new FileSystemWatcher(configFile.DirectoryName, configFile.Name);
+                watcher.Changed += OnConfigFileChanged;
+                watcher.Created += OnConfigFileChanged;
+                watcher.Renamed += OnConfigFileChanged;
+                watcher.EnableRaisingEvents = true;
+            }
         }
 
         public void Dispose()
         {
-            watcher.Dispose();
+            if (watcher != null)
+            {
+                watcher.Dispose();
+            }
         }
 
         private void OnConfigFileChanged(object sender, FileSystemEventArgs e)
