@@ -321,7 +321,7 @@ namespace WinSpotMonitor
         }
 
         /// <summary>
-        /// A DVR not from the cloud is always Basic whatever the client type. Cloud types not
+        /// A DVR not from the cloud is always Direct whatever the client type. Cloud types not
         /// listed map to Local.
         /// </summary>
         private static VideoConnectionType GetVideoConnectionType(ConnectionType connType, Dvr dvr)

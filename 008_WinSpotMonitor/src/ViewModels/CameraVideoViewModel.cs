@@ -516,7 +516,7 @@ namespace WinSpotMonitor.ViewModels
                 {
                     // A local connection streams straight from the DVR address in StreamInfo; any
                     // other defined type goes through the cloud device and company ids. With an
-                    // Undefined type no attempt is made, and message stays null.
+                    // NotConnected type no attempt is made, and message stays null.
                     if (dvr.ClientConnectionType == LandaTia.WebClient.ConnectionType.Direct)
                     {
                         Log.DebugFormat("Attempting {0} connection for streaming from {1} ({2}).", dvr.ClientConnectionType, camera.Name, camera.Id);
