@@ -20,10 +20,7 @@ namespace SpotMonitor.Tests
             // What App.Main does before any request.
             ServicePointManager.DefaultConnectionLimit = 512;
 
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            Port = FreePort();
 
             string exe = Path.Combine(BuiltPart.Folder("stubs/CloudDvrServer"), "CloudDvrServer.exe");
             process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + Port)
@@ -36,6 +33,18 @@ namespace SpotMonitor.Tests
         }
 
         public int Port { get; private set; }
+
+        /// <summary>
+        /// A port of 127.0.0.1 that nothing listens on.
+        /// </summary>
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
 
         public Uri Url { get; private set; }
 

@@ -140,10 +140,7 @@ namespace SpotMonitor.Tests
         public void RedirectsAreFollowed()
         {
             var listener = new HttpListener();
-            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = StandInServer.FreePort();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
             try
