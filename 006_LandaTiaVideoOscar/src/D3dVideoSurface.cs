@@ -31,9 +31,7 @@ namespace LandaTia.Video.Oscar
 
         public virtual IVideoPane CreatePane()
         {
-            var pane = new VideoPane(this.oscarContext);
-            this.nativeSurface.op_MemberSelection().Panes.Add(pane.NativeStream);
-            return pane;
+            return new VideoPane(this.oscarContext);
         }
 
         /// <summary>
@@ -41,9 +39,7 @@ namespace LandaTia.Video.Oscar
         /// </summary>
         public virtual void RemovePane(IVideoPane pane)
         {
-            var videoPane = (VideoPane)pane;
-            this.nativeSurface.op_MemberSelection().Panes.Remove(videoPane.NativeStream);
-            videoPane.Disconnect();
+            ((VideoPane)pane).Disconnect();
         }
 
         public virtual void Render()

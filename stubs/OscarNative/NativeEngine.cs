@@ -153,9 +153,11 @@ namespace LandaTia.Video.Oscar
             return 0;
         }
 
+        /// <summary>
+        /// No Direct3D resources were made, so there are none to release.
+        /// </summary>
         internal static void ReleaseD3dSurfaceResources(EngineSurface surface)
         {
-            surface.Panes.Clear();
         }
 
         internal static void SetNativeVideoStreamEnabled(EngineStream stream, bool audioEnabled)
@@ -205,7 +207,6 @@ namespace LandaTia.Video.Oscar
 
     public class EngineSurface
     {
-        public readonly List<EngineStream> Panes = new List<EngineStream>();
         public Size Size;
 
         public EngineSurface(int width, int height)
