@@ -75,7 +75,8 @@ namespace SpotMonitor.Tests
             int first = 0, second = 0;
             timer.Set(TimeSpan.FromMilliseconds(100), () => first++);
             timer.Set(TimeSpan.FromMilliseconds(20), () => second++);
-            Thread.Sleep(300);
+            SpinWait.SpinUntil(() => second == 1, 5000);
+            Thread.Sleep(200);
             Assert.Equal(0, first);
             Assert.Equal(1, second);
             Assert.False(timer.IsSet);

@@ -35,8 +35,9 @@ namespace SpotMonitor.Tests
 
         private static LoggingEvent[] Logged(string message)
         {
-            var memory = (MemoryAppender)LogManager.GetRepository().GetAppenders().Single(a => a is MemoryAppender);
-            return memory.GetEvents().Where(e => e.RenderedMessage.EndsWith(message)).ToArray();
+            // While log4net reloads, the repository has no appender for a moment.
+            var memory = LogManager.GetRepository().GetAppenders().OfType<MemoryAppender>().SingleOrDefault();
+            return memory == null ? null : memory.GetEvents().Where(e => e.RenderedMessage.EndsWith(message)).ToArray();
         }
 
         [Fact]
@@ -59,15 +60,16 @@ namespace SpotMonitor.Tests
                 Assert.Empty(Logged("hidden"));
 
                 File.WriteAllText(path, string.Format(LogConfig, "ERROR"));
-                SpinWait.SpinUntil(() =>
+                int round = 0;
+                Assert.True(SpinWait.SpinUntil(() =>
                 {
-                    Logging.Write("net", LogLevel.Warning, 0, "probe");
-                    return Logged("probe").Length == 0;
-                }, 10000);
-                Logging.Write("net", LogLevel.Warning, 0, "after");
-                Logging.Write("net", LogLevel.Error, 0, "failure");
-                Assert.Empty(Logged("after"));
-                Assert.Equal(Level.Error, Logged("failure").Single().Level);
+                    round++;
+                    Logging.Write("net", LogLevel.Warning, 0, "after " + round);
+                    Logging.Write("net", LogLevel.Error, 0, "failure " + round);
+                    LoggingEvent[] failure = Logged("failure " + round);
+                    return failure != null && failure.Length == 1 && failure[0].Level == Level.Error
+                        && Logged("after " + round).Length == 0;
+                }, 10000));
             }
             finally
             {
