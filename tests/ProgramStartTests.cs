@@ -40,6 +40,22 @@ namespace SpotMonitor.Tests
             return memory == null ? null : memory.GetEvents().Where(e => e.RenderedMessage.EndsWith(message)).ToArray();
         }
 
+        /// <summary>
+        /// A reload under way holds the file open for reading, which refuses a writer for a moment.
+        /// </summary>
+        private static bool TryWrite(string path, string level)
+        {
+            try
+            {
+                File.WriteAllText(path, string.Format(LogConfig, level));
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+        }
+
         [Fact]
         public void LogConfigConfiguresLog4netAndTheVideoLibraryLogAndIsReloadedWhenChanged()
         {
@@ -59,7 +75,7 @@ namespace SpotMonitor.Tests
                 Assert.Equal("[net:3] first", logged.RenderedMessage);
                 Assert.Empty(Logged("hidden"));
 
-                File.WriteAllText(path, string.Format(LogConfig, "ERROR"));
+                Assert.True(SpinWait.SpinUntil(() => TryWrite(path, "ERROR"), 5000));
                 int round = 0;
                 Assert.True(SpinWait.SpinUntil(() =>
                 {

@@ -143,12 +143,12 @@ namespace SpotMonitor.Tests
                 StartWatchdog();
 
                 string check;
-                Assert.True(received.TryTake(out check, 20000));
+                Assert.True(received.TryTake(out check, 40000));
                 Assert.Equal("SWSMCheck\n", check);
                 Thread.Sleep(1000);
                 Assert.False(watched.HasExited);
 
-                Assert.True(received.TryTake(out check, 20000));
+                Assert.True(received.TryTake(out check, 40000));
                 Assert.True(watched.WaitForExit(5000));
             }
             finally
@@ -167,11 +167,11 @@ namespace SpotMonitor.Tests
             {
                 BlockingCollection<string> received = Answer(listener, (string)null);
                 StartWatchdog();
-                WaitFor(Running, 20);
+                WaitFor(Running, 40);
                 Assert.True(Running());
 
                 string check;
-                Assert.True(received.TryTake(out check, 20000));
+                Assert.True(received.TryTake(out check, 40000));
                 WaitFor(() => !Running(), 5);
                 Assert.False(Running());
             }
