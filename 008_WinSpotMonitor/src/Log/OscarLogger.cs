@@ -125,7 +125,7 @@ namespace WinSpotMonitor.Log
                 case LogLevel.Warning:
                     logger.Warn(umMsg.ToString());
                     break;
-                // The library's Normal level has no log4net match and is logged as Info.
+                // The library's Notice level has no log4net match and is logged as Info.
                 case LogLevel.Notice:
                 case LogLevel.Info:
                     logger.Info(umMsg.ToString());

@@ -515,7 +515,7 @@ namespace WinSpotMonitor.ViewModels
                 lock (cameraLock)
                 {
                     // A local connection streams straight from the DVR address in StreamInfo; any
-                    // other defined type goes through the cloud device and company ids. With an
+                    // other defined type goes through the cloud device and company ids. With a
                     // NotConnected type no attempt is made, and message stays null.
                     if (dvr.ClientConnectionType == LandaTia.WebClient.ConnectionType.Direct)
                     {
