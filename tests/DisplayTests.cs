@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -29,7 +28,7 @@ namespace SpotMonitor.Tests
     {
         private readonly OscarContextContainer container = new OscarContextContainer();
         private readonly Surface surface;
-        private Action<StreamTokenCallback> answer = callback => Task.Run(() => callback(true, "token", TimeSpan.FromMinutes(1)));
+        private readonly TokenFactory tokens = new TokenFactory();
 
         /// <summary>
         /// DisplayControl's part toward DivisionManager, with pages that only hold their panes:
@@ -137,34 +136,9 @@ namespace SpotMonitor.Tests
             }
         }
 
-        private class Tokens : IStreamTokenRequesterFactory, IStreamTokenRequester
-        {
-            private readonly DisplayTests test;
-
-            public Tokens(DisplayTests test)
-            {
-                this.test = test;
-            }
-
-            public IStreamTokenRequester createRequester(string cameraId, string deviceId)
-            {
-                return this;
-            }
-
-            public IStreamTokenRequester createRequester(string cameraId, IPEndPoint localEndPoint)
-            {
-                return this;
-            }
-
-            public void RequestStreamToken(StreamTokenCallback callback)
-            {
-                test.answer(callback);
-            }
-        }
-
         public DisplayTests()
         {
-            container.OscarContext.StreamTokenRequesterFactory = new Tokens(this);
+            container.OscarContext.StreamTokenRequesterFactory = tokens;
             container.Start();
             surface = new Surface(new MultiVideoDisplayFactory(container, null, TaskScheduler.Default)
                 .Create(new D3DVideoSurfaceFactory(), new VideoPlaybackGroupFactory(), null, 800, 600));
@@ -256,7 +230,7 @@ namespace SpotMonitor.Tests
         [Fact]
         public void PaneErrorsAreShownWithTheirText()
         {
-            answer = callback => Task.Run(() => callback(false, null, TimeSpan.Zero));
+            tokens.Answer = callback => Task.Run(() => callback(false, null, TimeSpan.Zero));
             DvrInfo recorder = Recorder(Camera("cam1"), Camera("cam2", CameraState.OutOfService), new CameraData { Id = "cam3", Name = "No streams" });
             CameraVideoViewModel[] panes = recorder.Cameras.Select(c =>
             {

@@ -12,6 +12,38 @@ using Xunit;
 namespace SpotMonitor.Tests
 {
     /// <summary>
+    /// The token requesters that the video context asks: each answer is given by Answer.
+    /// </summary>
+    internal class TokenFactory : IStreamTokenRequesterFactory, IStreamTokenRequester
+    {
+        public readonly List<string> Asked = new List<string>();
+        public Action<StreamTokenCallback> Answer = callback => Task.Run(() => callback(true, "token", TimeSpan.FromMinutes(1)));
+
+        public IStreamTokenRequester createRequester(string cameraId, string deviceId)
+        {
+            lock (Asked)
+            {
+                Asked.Add(cameraId + "@" + deviceId);
+            }
+            return this;
+        }
+
+        public IStreamTokenRequester createRequester(string cameraId, IPEndPoint localEndPoint)
+        {
+            lock (Asked)
+            {
+                Asked.Add(cameraId + "@" + localEndPoint);
+            }
+            return this;
+        }
+
+        public void RequestStreamToken(StreamTokenCallback callback)
+        {
+            Answer(callback);
+        }
+    }
+
+    /// <summary>
     /// The video stack as the program joins it, on the stand-in of the native engine.
     /// </summary>
     [Collection("video log")]
@@ -19,29 +51,6 @@ namespace SpotMonitor.Tests
     {
         private readonly OscarContextContainer container = new OscarContextContainer();
         private readonly TokenFactory tokens = new TokenFactory();
-
-        private class TokenFactory : IStreamTokenRequesterFactory, IStreamTokenRequester
-        {
-            public readonly List<string> Asked = new List<string>();
-            public Action<StreamTokenCallback> Answer = callback => Task.Run(() => callback(true, "token", TimeSpan.FromMinutes(1)));
-
-            public IStreamTokenRequester createRequester(string cameraId, string deviceId)
-            {
-                Asked.Add(cameraId + "@" + deviceId);
-                return this;
-            }
-
-            public IStreamTokenRequester createRequester(string cameraId, IPEndPoint localEndPoint)
-            {
-                Asked.Add(cameraId + "@" + localEndPoint);
-                return this;
-            }
-
-            public void RequestStreamToken(StreamTokenCallback callback)
-            {
-                Answer(callback);
-            }
-        }
 
         private class Target : ILogTarget
         {
