@@ -15,8 +15,10 @@ namespace SpotMonitor.Tests
     /// <summary>
     /// Runs the built WSMWatchdog.exe with a config of the test's own: the watched program is a copy of
     /// /bin/cat under a unique name, the marker lies in a temporary folder and the test answers on
-    /// 127.0.0.1:8896 as the program's WatchdogServer would.
+    /// 127.0.0.1:8896 as the program's WatchdogServer would. Run alone: under Mono, ProcessName throws for a
+    /// process that exits while the watchdog lists processes, which ends its check cycle.
     /// </summary>
+    [Collection("watchdog")]
     public class WatchdogTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "wd" + Guid.NewGuid().ToString("N"));
@@ -189,5 +191,10 @@ namespace SpotMonitor.Tests
             Assert.False(watchdog.HasExited);
             Assert.False(Running());
         }
+    }
+
+    [CollectionDefinition("watchdog", DisableParallelization = true)]
+    public class WatchdogCollection
+    {
     }
 }
