@@ -6,7 +6,9 @@ using System.Threading.Tasks;
 using LandaTia.Core;
 using LandaTia.Core.Exec;
 using LandaTia.Core.Network;
+using LandaTia.Video;
 using LandaTia.Video.Interfaces;
+using LandaTia.Video.Oscar;
 using LandaTia.WebClient;
 using WinSpotMonitor;
 using WinSpotMonitor.Model;
@@ -47,9 +49,9 @@ namespace SpotMonitor.Tests
                 reactor, server.Url);
         }
 
-        private DvrInfoManager InfoManager(DvrClientManager manager, string userName, ApiControls api)
+        private DvrInfoManager InfoManager(DvrClientManager manager, string userName, ApiControls api, ICloudSession cloudSession = null)
         {
-            return new DvrInfoManager(manager, new CameraRetriever(manager), new PermissionRetriever(manager), reactor, userName, null, api);
+            return new DvrInfoManager(manager, new CameraRetriever(manager), new PermissionRetriever(manager), reactor, userName, cloudSession, api);
         }
 
         private Dvr LocalDvr()
@@ -199,16 +201,22 @@ namespace SpotMonitor.Tests
             var cloud = new CloudClientManager(new CloudClientFactory(server.Url, headers)) { AuthSession = authenticator.AuthSession };
             api.GetDevices(cloud.GetCloudClient("c1")).Wait();
             DvrClientManager manager = ClientManager(authenticator.AuthSession);
-            DvrInfoManager dvrInfoManager = InfoManager(manager, "viewer@example.com", api);
+            using (var container = new OscarContextContainer())
+            using (var cloudSession = new CloudSession(container.OscarContext, server.Url, authenticator.AuthSession, headers.SessionId, "stun.invalid"))
+            {
+                // As MainWindow joins them: the relayed recorder gets a peer attempt first, which
+                // the engine's stand-in answers with the relay route.
+                DvrInfoManager dvrInfoManager = InfoManager(manager, "viewer@example.com", api, cloudSession);
 
-            DvrInfo local = dvrInfoManager.RetrieveDvrInfoAsync(new Dvr { UserName = "viewer@example.com", CloudId = "d1", CompanyId = "c1" }).Result;
-            Assert.Equal(ConnectionStatus.Valid, local.Status);
-            Assert.Equal(VideoConnectionType.Local, local.ConnectionType);
-            Assert.Equal(3, local.Cameras.Count);
+                DvrInfo local = dvrInfoManager.RetrieveDvrInfoAsync(new Dvr { UserName = "viewer@example.com", CloudId = "d1", CompanyId = "c1" }).Result;
+                Assert.Equal(ConnectionStatus.Valid, local.Status);
+                Assert.Equal(VideoConnectionType.Local, local.ConnectionType);
+                Assert.Equal(3, local.Cameras.Count);
 
-            DvrInfo relayed = dvrInfoManager.RetrieveDvrInfoAsync(new Dvr { UserName = "viewer@example.com", CloudId = "d2", CompanyId = "c1" }).Result;
-            Assert.Equal(ConnectionStatus.Error, relayed.Status);
-            Assert.Equal(VideoConnectionType.Relay, relayed.ConnectionType);
+                DvrInfo relayed = dvrInfoManager.RetrieveDvrInfoAsync(new Dvr { UserName = "viewer@example.com", CloudId = "d2", CompanyId = "c1" }).Result;
+                Assert.Equal(ConnectionStatus.Error, relayed.Status);
+                Assert.Equal(VideoConnectionType.Relay, relayed.ConnectionType);
+            }
         }
 
         [Fact]

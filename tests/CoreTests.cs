@@ -103,7 +103,7 @@ namespace SpotMonitor.Tests
         [Fact]
         public void AsyncProcessRunnerCompletesFaultsAndCancels()
         {
-            AsyncProcessRunner.RunAsync(Shell("exit 0"), CancellationToken.None).Wait(10000);
+            Assert.True(AsyncProcessRunner.RunAsync(Shell("exit 0"), CancellationToken.None).Wait(10000));
 
             var failure = Assert.Throws<AggregateException>(() =>
                 AsyncProcessRunner.RunAsync(Shell("exit 3"), CancellationToken.None).Wait(10000));
@@ -196,6 +196,7 @@ namespace SpotMonitor.Tests
             Assert.Contains(new DotNetDnsHelper().GetHostAddresses("localhost"), IPAddress.IsLoopback);
             Assert.Throws<SocketException>(() => new DotNetDnsHelper().GetHostAddresses("no-such-host.invalid"));
             List<IPAddress> addresses = new DefaultNetworkInterfaceInfo().GetInterfacesAddresses();
+            Assert.NotEmpty(addresses);
             Assert.DoesNotContain(addresses, a => IPAddress.IsLoopback(a) || a.ToString().StartsWith("169.254"));
         }
 
@@ -259,6 +260,38 @@ namespace SpotMonitor.Tests
                 Assert.Equal(4, sentLength);
                 Assert.Equal("ping", text);
                 Assert.Equal(sender.LocalEndPoint, from);
+            }
+        }
+
+        [Fact]
+        public void AsyncSocketCallsEachCallbackOnceThoughItThrows()
+        {
+            var factory = new GenericAsyncSocketFactory();
+            using (IAsyncSocket receiver = factory.Create(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            using (IAsyncSocket sender = factory.Create(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            {
+                receiver.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+                var calls = new List<string>();
+                var called = new CountdownEvent(2);
+                receiver.ReceiveFrom((buffer, length, socket, endpoint, ex) =>
+                {
+                    lock (calls) calls.Add("receive " + length);
+                    called.Signal();
+                    throw new InvalidOperationException("receive callback");
+                });
+                sender.SendTo(new byte[4], receiver.LocalEndPoint, (length, ex) =>
+                {
+                    lock (calls) calls.Add("send " + length);
+                    called.Signal();
+                    throw new InvalidOperationException("send callback");
+                });
+                // The test host's config keeps a pool thread's exception from ending the run.
+                Assert.True(called.Wait(5000));
+                Thread.Sleep(500);
+                lock (calls)
+                {
+                    Assert.Equal(new[] { "receive 4", "send 4" }, calls.OrderBy(c => c));
+                }
             }
         }
 

@@ -152,20 +152,6 @@ namespace SpotMonitor.Tests
         }
 
         [Fact]
-        public void CloudSessionReportsNoPeerRouteSoTheDeviceStaysRelayed()
-        {
-            using (var session = new CloudSession(container.OscarContext, new Uri("http://127.0.0.1/"), new TokenAuthSession("t"), "s1", "stun.invalid"))
-            {
-                session.SetAllowIce("d1", false);
-                session.AddHttpHeader("X-Client", "SM");
-                Task<VideoConnectionType> connect = session.ConnectToDevice("d1", "c1");
-                Assert.True(connect.Wait(5000));
-                Assert.Equal(VideoConnectionType.Relay, connect.Result);
-                Assert.Equal(VideoConnectionType.Relay, session.ConnectToDevice("d1", "c1").Result);
-            }
-        }
-
-        [Fact]
         public void LoggingHandsMessagesAtOrAboveEachLoggersLevelToEveryTarget()
         {
             var target = new Target();
@@ -181,6 +167,7 @@ namespace SpotMonitor.Tests
                 Logging.Write("stream", LogLevel.Debug, 0, "dropped");
                 Logging.ResetLogLevels();
                 Logging.Write("stream", LogLevel.Info, 0, "dropped");
+                Logging.Write("net", LogLevel.Warning, 0, "dropped");
                 Assert.Equal(new[] { "net Error kept", "stream Info Connecting camera cam9 stream HIGH" },
                     target.Lines);
             }

@@ -15,10 +15,10 @@ namespace SpotMonitor.Tests
     /// <summary>
     /// Runs the built WSMWatchdog.exe with a config of the test's own: the watched program is a copy of
     /// /bin/cat under a unique name, the marker lies in a temporary folder and the test answers on
-    /// 127.0.0.1:8896 as the program's WatchdogServer would. Run alone: under Mono, ProcessName throws for a
-    /// process that exits while the watchdog lists processes, which ends its check cycle.
+    /// 127.0.0.1:8896 as the program's WatchdogServer would. The watchdog runs in a PID namespace of its
+    /// own, so it lists only itself and what it starts: under Mono, ProcessName throws for any process
+    /// that exits while the watchdog lists processes, which ends its check cycle.
     /// </summary>
-    [Collection("watchdog")]
     public class WatchdogTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "wd" + Guid.NewGuid().ToString("N"));
@@ -73,15 +73,9 @@ namespace SpotMonitor.Tests
             }
         }
 
-        private Process StartWatched()
-        {
-            var info = new ProcessStartInfo(Path.Combine(dir, name)) { UseShellExecute = false, RedirectStandardInput = true };
-            return Process.Start(info);
-        }
-
         private void StartWatchdog()
         {
-            var info = new ProcessStartInfo("mono", Path.Combine(dir, "WSMWatchdog.exe"))
+            var info = new ProcessStartInfo("unshare", "--pid --fork --mount-proc --kill-child mono " + Path.Combine(dir, "WSMWatchdog.exe"))
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
@@ -136,22 +130,23 @@ namespace SpotMonitor.Tests
         public void CheckCycleLeavesAnAnsweringProgramAndKillsItOnVideoLoss()
         {
             File.WriteAllText(marker, "");
-            Process watched = StartWatched();
             var listener = new TcpListener(IPAddress.Loopback, 8896);
             listener.Start();
             try
             {
                 BlockingCollection<string> received = Answer(listener, "SWSMOK\n", "SWSMVideoLoss\n");
                 StartWatchdog();
+                WaitFor(Running, 40);
 
                 string check;
                 Assert.True(received.TryTake(out check, 40000));
                 Assert.Equal("SWSMCheck\n", check);
                 Thread.Sleep(1000);
-                Assert.False(watched.HasExited);
+                Assert.True(Running());
 
                 Assert.True(received.TryTake(out check, 40000));
-                Assert.True(watched.WaitForExit(5000));
+                WaitFor(() => !Running(), 5);
+                Assert.False(Running());
             }
             finally
             {
@@ -191,10 +186,5 @@ namespace SpotMonitor.Tests
             Assert.False(watchdog.HasExited);
             Assert.False(Running());
         }
-    }
-
-    [CollectionDefinition("watchdog", DisableParallelization = true)]
-    public class WatchdogCollection
-    {
     }
 }
