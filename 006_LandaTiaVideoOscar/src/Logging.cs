@@ -11,7 +11,7 @@ namespace LandaTia.Video.Oscar
     /// </summary>
     public static class Logging
     {
-        private const LogLevel DefaultLevel = LogLevel.Warning;
+        private const LogLevel DefaultLevel = LogLevel.Fatal;
 
         private static readonly object Sync = new object();
         private static readonly List<ILogTarget> Targets = new List<ILogTarget>();

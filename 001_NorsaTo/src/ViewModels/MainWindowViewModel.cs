@@ -462,6 +462,9 @@ namespace NorsaTo.ViewModels
 
 		private void OnApplyComplete(object sender, ApplyCompleteEventArgs e)
 		{
+			// The apply status (0 on success) is the exit code that InstallBA hands to Burn.
+			InstallBA.Model.Result = e.Status;
+
 			// Only full, non-silent runs show the complete view. Other runs shut down the
 			// dispatcher directly, without going through OnRequestClose.
 			if (InstallBA.Model.Command.Display == Display.Full && !SilentInstall)

@@ -45,15 +45,17 @@ namespace LandaTia.Core.Network
                 return socket.BeginReceiveFrom(buffer, 0, buffer.Length, SocketFlags.None, ref remote, result =>
                 {
                     EndPoint sender = remote;
+                    int length = 0;
+                    SystemException error = null;
                     try
                     {
-                        int length = socket.EndReceiveFrom(result, ref sender);
-                        callback(buffer, length, this, sender, null);
+                        length = socket.EndReceiveFrom(result, ref sender);
                     }
                     catch (SystemException ex)
                     {
-                        callback(buffer, 0, this, sender, ex);
+                        error = ex;
                     }
+                    callback(buffer, length, this, sender, error);
                 }, null);
             }
             catch (SystemException ex)
@@ -69,14 +71,17 @@ namespace LandaTia.Core.Network
             {
                 return socket.BeginSendTo(buffer, 0, buffer.Length, SocketFlags.None, remoteEndPoint, result =>
                 {
+                    int length = 0;
+                    SystemException error = null;
                     try
                     {
-                        callback(socket.EndSendTo(result), null);
+                        length = socket.EndSendTo(result);
                     }
                     catch (SystemException ex)
                     {
-                        callback(0, ex);
+                        error = ex;
                     }
+                    callback(length, error);
                 }, null);
             }
             catch (SystemException ex)
