@@ -184,8 +184,7 @@ namespace SpotMonitor.Tests
             Assert.Equal(new[] { 1, 1, 2, 2 }, new[] { big.Row, big.Column, big.RowSpan, big.ColumnSpan });
             PanePosition last = layouts.Single(l => l.Name == "49").Division.GetPanePosition(48);
             Assert.Equal(new[] { 6, 6, 1, 1 }, new[] { last.Row, last.Column, last.RowSpan, last.ColumnSpan });
-            Assert.Equal("high", layouts[1].Division.DefaultStream);
-            Assert.Equal("low", layouts[3].Division.DefaultStream);
+            Assert.Equal(new[] { "high", "low", "low" }, new[] { 0, 1, 3 }.Select(i => layouts[i].Division.DefaultStream));
 
             var divisions = new DivisionManager(null, surface);
             Assert.Equal("4", divisions.CurrentDivisionItemViewModel.Name);
@@ -231,7 +230,11 @@ namespace SpotMonitor.Tests
         public void PaneErrorsAreShownWithTheirText()
         {
             tokens.Answer = callback => Task.Run(() => callback(false, null, TimeSpan.Zero));
-            DvrInfo recorder = Recorder(Camera("cam1"), Camera("cam2", CameraState.OutOfService), new CameraData { Id = "cam3", Name = "No streams" });
+            DvrInfo recorder = Recorder(Camera("cam1"), Camera("cam2", CameraState.OutOfService), new CameraData
+            {
+                Id = "cam3", Name = "High only",
+                NamedCameraStreams = new List<NamedCameraStream> { new NamedCameraStream { LogicalName = "HIGH", StreamUrl = "rtsp://127.0.0.1/cam3/high" } }
+            });
             CameraVideoViewModel[] panes = recorder.Cameras.Select(c =>
             {
                 CameraVideoViewModel pane = surface.CreateCameraVideo();

@@ -125,8 +125,8 @@ namespace WinSpotMonitor
         }
 
         /// <summary>
-        /// Pauses sequencing and hides video on suspend, then resumes either the sequence timer or
-        /// a single view on resume.
+        /// Pauses sequencing and the video status check and hides video on suspend, then resumes
+        /// either the sequence timer or a single view, and the status check, on resume.
         /// </summary>
         private void OnPowerChange(object sender, PowerModeChangedEventArgs e)
         {
@@ -149,11 +149,13 @@ namespace WinSpotMonitor
                         {
                             currentVideoViewModel.Show();
                         }
+                        videoStatusTimer.Start();
                     }
                     break;
                 case PowerModes.Suspend:
                     isSleeping = true;
                     if (sequenceTimer.IsEnabled) sequenceTimer.Stop();
+                    videoStatusTimer.Stop();
                     currentVideoViewModel.Hide();
                     break;
                 default:
@@ -415,6 +417,9 @@ namespace WinSpotMonitor
 
             displayCheckTimer.Tick -= displayCheckTimer_Tick;
             displayCheckTimer.Stop();
+
+            videoStatusTimer.Tick -= videoStatusTimer_Tick;
+            videoStatusTimer.Stop();
 
             if (renderVideoViewModels != null)
             {

@@ -53,7 +53,7 @@ namespace WinSpotMonitor.Model
         }
 
         /// <summary>
-        /// The stream of the requested quality, else the camera's first stream.
+        /// The stream of the requested quality, else null.
         /// </summary>
         public NamedCameraStream GetStream(StreamName requestedStreamName)
         {
@@ -61,7 +61,7 @@ namespace WinSpotMonitor.Model
             {
                 return null;
             }
-            return NamedCameraStreams.FirstOrDefault(s => s.StreamName == requestedStreamName) ?? NamedCameraStreams.FirstOrDefault();
+            return NamedCameraStreams.FirstOrDefault(s => s.StreamName == requestedStreamName);
         }
     }
 }

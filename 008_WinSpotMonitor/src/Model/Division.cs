@@ -41,12 +41,12 @@ namespace WinSpotMonitor.Model
         }
 
         /// <summary>
-        /// The stream quality of a pane of one cell: high while the panes are at least a quarter
-        /// of the display, else low.
+        /// The stream quality of a pane of one cell: high for the single full-screen pane, else
+        /// low.
         /// </summary>
         public string DefaultStream
         {
-            get { return Rows * Columns <= 4 ? Constants.CAM_STREAM_HIGH : Constants.CAM_STREAM_LOW; }
+            get { return Rows * Columns == 1 ? Constants.CAM_STREAM_HIGH : Constants.CAM_STREAM_LOW; }
         }
 
         public PanePosition GetPanePosition(int pane)
