@@ -126,7 +126,7 @@ namespace WinSpotMonitor
 
         /// <summary>
         /// Pauses sequencing and the video status check and hides video on suspend, then resumes
-        /// either the sequence timer or a single view, and the status check, on resume.
+        /// either the sequence timer or a single view with its status check on resume.
         /// </summary>
         private void OnPowerChange(object sender, PowerModeChangedEventArgs e)
         {
@@ -148,8 +148,9 @@ namespace WinSpotMonitor
                         else
                         {
                             currentVideoViewModel.Show();
+                            // Only shown panes can be asked for their status.
+                            videoStatusTimer.Start();
                         }
-                        videoStatusTimer.Start();
                     }
                     break;
                 case PowerModes.Suspend:
