@@ -231,7 +231,7 @@ namespace SpotMonitor.Tests
         }
 
         [Fact]
-        public void AsyncSocketSendsAndReceivesADatagram()
+        public void AsyncSocketSendsAndReceivesADatagramAndCallsEachCallbackOnceThoughItThrows()
         {
             var factory = new GenericAsyncSocketFactory();
             using (IAsyncSocket receiver = factory.Create(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
@@ -239,49 +239,19 @@ namespace SpotMonitor.Tests
             {
                 receiver.Bind(new IPEndPoint(IPAddress.Loopback, 0));
                 sender.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-                var received = new ManualResetEventSlim();
-                string text = null;
+                var calls = new List<string>();
+                var called = new CountdownEvent(2);
                 EndPoint from = null;
                 receiver.ReceiveFrom((buffer, length, socket, endpoint, ex) =>
                 {
-                    text = Encoding.ASCII.GetString(buffer, 0, length);
                     from = endpoint;
-                    received.Set();
-                });
-                var sent = new ManualResetEventSlim();
-                int sentLength = -1;
-                sender.SendTo(Encoding.ASCII.GetBytes("ping"), receiver.LocalEndPoint, (length, ex) =>
-                {
-                    sentLength = length;
-                    sent.Set();
-                });
-                Assert.True(received.Wait(5000));
-                Assert.True(sent.Wait(5000));
-                Assert.Equal(4, sentLength);
-                Assert.Equal("ping", text);
-                Assert.Equal(sender.LocalEndPoint, from);
-            }
-        }
-
-        [Fact]
-        public void AsyncSocketCallsEachCallbackOnceThoughItThrows()
-        {
-            var factory = new GenericAsyncSocketFactory();
-            using (IAsyncSocket receiver = factory.Create(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
-            using (IAsyncSocket sender = factory.Create(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
-            {
-                receiver.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-                var calls = new List<string>();
-                var called = new CountdownEvent(2);
-                receiver.ReceiveFrom((buffer, length, socket, endpoint, ex) =>
-                {
-                    lock (calls) calls.Add("receive " + length);
+                    lock (calls) calls.Add("received " + Encoding.ASCII.GetString(buffer, 0, length));
                     called.Signal();
                     throw new InvalidOperationException("receive callback");
                 });
-                sender.SendTo(new byte[4], receiver.LocalEndPoint, (length, ex) =>
+                sender.SendTo(Encoding.ASCII.GetBytes("ping"), receiver.LocalEndPoint, (length, ex) =>
                 {
-                    lock (calls) calls.Add("send " + length);
+                    lock (calls) calls.Add("sent " + length);
                     called.Signal();
                     throw new InvalidOperationException("send callback");
                 });
@@ -290,8 +260,9 @@ namespace SpotMonitor.Tests
                 Thread.Sleep(500);
                 lock (calls)
                 {
-                    Assert.Equal(new[] { "receive 4", "send 4" }, calls.OrderBy(c => c));
+                    Assert.Equal(new[] { "received ping", "sent 4" }, calls.OrderBy(c => c));
                 }
+                Assert.Equal(sender.LocalEndPoint, from);
             }
         }
 
