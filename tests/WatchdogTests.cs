@@ -25,6 +25,7 @@ namespace SpotMonitor.Tests
         private readonly string name = "wdt" + Guid.NewGuid().ToString("N").Substring(0, 8);
         private readonly string marker;
         private Process watchdog;
+        private TcpListener listener;
 
         public WatchdogTests()
         {
@@ -58,6 +59,7 @@ namespace SpotMonitor.Tests
                 process.Kill();
             }
             watchdog?.WaitForExit(5000);
+            listener?.Stop();
             Directory.Delete(dir, true);
         }
 
@@ -126,56 +128,47 @@ namespace SpotMonitor.Tests
             }
         }
 
+        /// <summary>
+        /// With the marker in place, answers the watchdog's checks with the replies and waits until the
+        /// watchdog has started the watched program.
+        /// </summary>
+        private BlockingCollection<string> StartChecked(params string[] replies)
+        {
+            File.WriteAllText(marker, "");
+            listener = new TcpListener(IPAddress.Loopback, 8896);
+            listener.Start();
+            BlockingCollection<string> received = Answer(listener, replies);
+            StartWatchdog();
+            WaitFor(Running, 40);
+            Assert.True(Running());
+            return received;
+        }
+
         [Fact]
         public void CheckCycleLeavesAnAnsweringProgramAndKillsItOnVideoLoss()
         {
-            File.WriteAllText(marker, "");
-            var listener = new TcpListener(IPAddress.Loopback, 8896);
-            listener.Start();
-            try
-            {
-                BlockingCollection<string> received = Answer(listener, "SWSMOK\n", "SWSMVideoLoss\n");
-                StartWatchdog();
-                WaitFor(Running, 40);
+            BlockingCollection<string> received = StartChecked("SWSMOK\n", "SWSMVideoLoss\n");
 
-                string check;
-                Assert.True(received.TryTake(out check, 40000));
-                Assert.Equal("SWSMCheck\n", check);
-                Thread.Sleep(1000);
-                Assert.True(Running());
+            string check;
+            Assert.True(received.TryTake(out check, 40000));
+            Assert.Equal("SWSMCheck\n", check);
+            Thread.Sleep(1000);
+            Assert.True(Running());
 
-                Assert.True(received.TryTake(out check, 40000));
-                WaitFor(() => !Running(), 5);
-                Assert.False(Running());
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            Assert.True(received.TryTake(out check, 40000));
+            WaitFor(() => !Running(), 5);
+            Assert.False(Running());
         }
 
         [Fact]
         public void CheckCycleStartsAMissingProgramAndKillsOneThatGivesNoAnswer()
         {
-            File.WriteAllText(marker, "");
-            var listener = new TcpListener(IPAddress.Loopback, 8896);
-            listener.Start();
-            try
-            {
-                BlockingCollection<string> received = Answer(listener, (string)null);
-                StartWatchdog();
-                WaitFor(Running, 40);
-                Assert.True(Running());
+            BlockingCollection<string> received = StartChecked((string)null);
 
-                string check;
-                Assert.True(received.TryTake(out check, 40000));
-                WaitFor(() => !Running(), 5);
-                Assert.False(Running());
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            string check;
+            Assert.True(received.TryTake(out check, 40000));
+            WaitFor(() => !Running(), 5);
+            Assert.False(Running());
         }
 
         [Fact]
