@@ -125,8 +125,9 @@ namespace WinSpotMonitor
         }
 
         /// <summary>
-        /// Pauses sequencing and the video status check and hides video on suspend, then resumes
-        /// either the sequence timer or a single view with its status check on resume.
+        /// Pauses sequencing and the video status check and hides video on suspend, then shows the
+        /// current view and restarts the status check, and the sequence timer when sequencing, on
+        /// resume.
         /// </summary>
         private void OnPowerChange(object sender, PowerModeChangedEventArgs e)
         {
@@ -138,19 +139,15 @@ namespace WinSpotMonitor
                     {
                         // Blocks the calling thread for fifteen seconds before restarting video.
                         Thread.Sleep(15000);//give the SDK some time to restore SSL connection
-                        // Sequencing only makes sense with at least two panes; otherwise the
-                        // current view is simply shown again.
+                        // The current view is shown again in every case; sequencing only makes
+                        // sense with at least two panes.
+                        currentVideoViewModel.Show();
                         if (config.Displays[displayNum].Sequence && config.Displays[displayNum].Panes.Count > 1)
                         {
                             sequenceTimer.Interval = TimeSpan.FromSeconds(config.Displays[displayNum].Panes[currentPaneIndex].Delay);
                             sequenceTimer.Start();
                         }
-                        else
-                        {
-                            currentVideoViewModel.Show();
-                            // Only shown panes can be asked for their status.
-                            videoStatusTimer.Start();
-                        }
+                        videoStatusTimer.Start();
                     }
                     break;
                 case PowerModes.Suspend:
