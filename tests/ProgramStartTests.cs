@@ -84,7 +84,7 @@ namespace SpotMonitor.Tests
                     Logging.Write("net", LogLevel.Error, 0, "failure " + round);
                     LoggingEvent[] failure = Logged("failure " + round);
                     return failure != null && failure.Length == 1 && failure[0].Level == Level.Error
-                        && Logged("after " + round).Length == 0;
+                        && Logged("after " + round)?.Length == 0;
                 }, 10000));
             }
             finally
