@@ -23,7 +23,7 @@ namespace LandaTia.Video.Oscar
         public virtual unsafe void Run() {
             // GC.KeepAlive below keeps this object reachable until the native call returns, so it
             // cannot be finalized mid-call.
-            Module1.ShutdownNativeContext(this.nativeContext.op_MemberSelection());
+            Module1.RunNativeContext(this.nativeContext.op_MemberSelection());
             GC.KeepAlive(this);
         }
 

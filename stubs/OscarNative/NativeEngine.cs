@@ -172,7 +172,7 @@ namespace LandaTia.Video.Oscar
     /// </summary>
     internal partial class Module1
     {
-        internal static void ShutdownNativeContext(EngineContext context)
+        internal static void RunNativeContext(EngineContext context)
         {
             context.Stopped.Wait();
         }
