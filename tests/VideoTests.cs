@@ -99,6 +99,8 @@ namespace SpotMonitor.Tests
             Thread.Sleep(100);
             var stop = Task.Run(() => container.Stop());
             Assert.True(stop.Wait(5000));
+            container.Start();
+            Assert.True(Task.Run(() => container.Stop()).Wait(5000));
             Assert.True(container.OscarContext.GpuEnabled);
             Assert.Equal(4, container.OscarContext.MaxGpuDecoders);
             Assert.Empty(container.OscarContext.VideoAdapters);

@@ -217,12 +217,13 @@ namespace LandaTia.Video
 
         private void OnPlaybackStateChanged(object sender, EventArgs eventArgs)
         {
-            if (this.PlaybackStateChanged != null)
+            var handler = this.PlaybackStateChanged;
+            if (handler != null)
             {
                 // The event is queued as a task on the scheduler given at construction, so
                 // subscribers run asynchronously there. StreamingStarted, by contrast, is raised
                 // synchronously on the caller's thread.
-                MarshalCall(() => this.PlaybackStateChanged(this, eventArgs));
+                MarshalCall(() => handler(this, eventArgs));
             }
         }
 
@@ -255,14 +256,15 @@ namespace LandaTia.Video
             {
                 if (disposing)
                 {
-                    // Panes are disposed only on an explicit Dispose. The finalizer path leaves
-                    // them alone, because other managed objects may already have been finalized.
+                    // Panes and the surface are disposed only on an explicit Dispose. The finalizer
+                    // path leaves them alone, because other managed objects may already have been
+                    // finalized.
                     this.videoPanes.ForEach(pane => pane.Dispose());
                     this.videoPanes.Clear();
+                    this.surface.Dispose();
                 }
                 this.disposed = true;
             }
-            this.surface.Dispose();
         }
 
         ~MultiVideoDisplay()

@@ -9,7 +9,7 @@ namespace LandaTia.Video
     public class OscarContextContainer : IOscarContextContainer, IDisposable
     {
         OscarContext oscarContext;
-        readonly Thread reactorThread;
+        Thread reactorThread;
         bool started;
 
         public OscarContextContainer()
@@ -32,7 +32,7 @@ namespace LandaTia.Video
         public void Start()
         {
             // The flag stops a second Start from reaching Thread.Start, which would throw because
-            // a thread can run only once.
+            // a thread can run only once; Stop leaves a fresh thread for the next Start.
             if (!started)
             {
                 reactorThread.Start();
@@ -48,6 +48,7 @@ namespace LandaTia.Video
                 // would never return and Join would block forever.
                 oscarContext.Stop();
                 reactorThread.Join();
+                reactorThread = new Thread(oscarContext.Run) { IsBackground = true, Name = "OscarContext" };
                 started = false;
             }
         }

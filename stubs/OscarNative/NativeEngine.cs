@@ -168,13 +168,14 @@ namespace LandaTia.Video.Oscar
 
     /// <summary>
     /// The two entry points of the native glue that OscarContext calls: the engine's loop runs
-    /// until the context is reset.
+    /// until the context is reset, and can run again after that.
     /// </summary>
     internal partial class Module1
     {
         internal static void RunNativeContext(EngineContext context)
         {
             context.Stopped.Wait();
+            context.Stopped.Reset();
         }
 
         internal static void ResetNativeContext(EngineContext context)
