@@ -103,7 +103,11 @@ namespace SpotMonitor.Tests
         [Fact]
         public void AsyncProcessRunnerCompletesFaultsAndCancels()
         {
-            Assert.True(AsyncProcessRunner.RunAsync(Shell("exit 0"), CancellationToken.None).Wait(10000));
+            var late = new CancellationTokenSource();
+            Task done = AsyncProcessRunner.RunAsync(Shell("exit 0"), late.Token);
+            Assert.True(done.Wait(10000));
+            late.Cancel();
+            Assert.Equal(TaskStatus.RanToCompletion, done.Status);
 
             var failure = Assert.Throws<AggregateException>(() =>
                 AsyncProcessRunner.RunAsync(Shell("exit 3"), CancellationToken.None).Wait(10000));

@@ -33,8 +33,20 @@ namespace LandaTia.Core
         private void OnTaskCanceled()
         {
             process.Exited -= OnProcessExited;
-            process.Kill();
-            completionSource.SetCanceled();
+            // A process that has already exited has set the task, and has nothing left to kill.
+            if (completionSource.Task.IsCompleted)
+            {
+                return;
+            }
+            try
+            {
+                process.Kill();
+            }
+            catch (InvalidOperationException)
+            {
+                // It exited between the check and the kill.
+            }
+            completionSource.TrySetCanceled();
         }
 
         private void OnProcessExited(object sender, EventArgs args)
@@ -42,11 +54,11 @@ namespace LandaTia.Core
             process.Exited -= OnProcessExited;
             if (process.ExitCode == 0)
             {
-                completionSource.SetResult(0);
+                completionSource.TrySetResult(0);
             }
             else
             {
-                completionSource.SetException(new ProcessException(process.ExitCode));
+                completionSource.TrySetException(new ProcessException(process.ExitCode));
             }
         }
 

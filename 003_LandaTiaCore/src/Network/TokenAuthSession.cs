@@ -54,7 +54,7 @@ namespace LandaTia.Core.Network
             {
                 for (int i = 0; i < secureToken.Length; i++)
                 {
-                    buf.Append(Convert.ToChar(Marshal.ReadInt16(str, i * 2)));
+                    buf.Append((char)Marshal.ReadInt16(str, i * 2));
                 }
             }
             finally

@@ -50,12 +50,12 @@ namespace LandaTia.Core.Network
             if (isSecure)
             {
                 //Check if Https is already mentioned in the hostName . This is to avoid double Https
-                urlPreFix = hostName.StartsWith("https", StringComparison.OrdinalIgnoreCase) ? "" : Https;
+                urlPreFix = hostName.StartsWith(Https, StringComparison.OrdinalIgnoreCase) ? "" : Https;
             }
             else
             {
                 //Check if Http is already mentioned in the hostName . This is to avoid double Http
-                urlPreFix = hostName.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? "" : Http;
+                urlPreFix = hostName.StartsWith(Http, StringComparison.OrdinalIgnoreCase) || hostName.StartsWith(Https, StringComparison.OrdinalIgnoreCase) ? "" : Http;
             }
 
             string portString = port != 0 ? string.Format(":{0}", port) : "";
