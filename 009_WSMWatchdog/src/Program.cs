@@ -109,12 +109,11 @@ namespace WSMWatchdog
                                     case MessageVideoLoss:
 
                                         // Rate limit on video-loss restarts: ignored when two
-                                        // losses were already acted on within the last 60 minutes,
-                                        // or when the oldest recorded loss is over 24 hours old.
-                                        // The list is cleared only by a VideoRestored reply, so an
-                                        // old entry blocks every later loss until then.
-                                        if (listVideoLoss.Count(time => DateTime.Now.Subtract(time).TotalMinutes < 60.0) >= 2 ||
-                                            (listVideoLoss.Count > 0 && DateTime.Now.Subtract(listVideoLoss[0]).TotalHours > 24))
+                                        // losses were already acted on within the last 60 minutes.
+                                        // Losses over 24 hours old are forgotten; a VideoRestored
+                                        // reply clears the list.
+                                        listVideoLoss.RemoveAll(time => DateTime.Now.Subtract(time).TotalHours > 24);
+                                        if (listVideoLoss.Count(time => DateTime.Now.Subtract(time).TotalMinutes < 60.0) >= 2)
                                         {
                                             break;
                                         }
@@ -164,6 +163,7 @@ namespace WSMWatchdog
 					    // After a kill, WerFault is looked for on the next cycles so a crash
 					    // dialog does not keep the process around.
 					    CheckWerFault = true;
+					    checkWerFaultCounter = 0;
 
                         Log.Info($"Application {applicationName} has been closed.");
 					}
