@@ -14,6 +14,7 @@ namespace SpotMonitor.Tests
         private const string UninstallKeys = "LocalMachine/software/{0}microsoft/windows/currentversion/uninstall/installshield_{1}";
         private readonly string dir = Path.Combine(Path.GetTempPath(), "icu" + Guid.NewGuid().ToString("N"));
         private readonly string store;
+        private string msiexec = Path.Combine(BuiltPart.Root, "stubs", "msiexec");
 
         public InstallCleanUpgradeTests()
         {
@@ -48,7 +49,7 @@ namespace SpotMonitor.Tests
             };
             info.EnvironmentVariables["MSI_PRODUCT_STORE"] = store;
             info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "registry");
-            info.EnvironmentVariables["PATH"] = Path.Combine(BuiltPart.Root, "stubs", "msiexec") + ":" + info.EnvironmentVariables["PATH"];
+            info.EnvironmentVariables["PATH"] = msiexec + ":" + info.EnvironmentVariables["PATH"];
             using (Process process = Process.Start(info))
             {
                 output = process.StandardOutput.ReadToEnd();
@@ -68,6 +69,20 @@ namespace SpotMonitor.Tests
             Assert.False(Directory.Exists(Key("wow6432node/", "{p1}")));
             Assert.True(Directory.Exists(Key("", "{p2}")));
             Assert.True(Directory.Exists(Key("wow6432node/", "{p2}")));
+        }
+
+        [Fact]
+        public void FailsAndForgetsNothingWhenTheUninstallFails()
+        {
+            // An msiexec of the test's own that fails as msiexec's 1603 does, modulo 256.
+            msiexec = dir;
+            File.WriteAllText(Path.Combine(dir, "msiexec"), "#!/bin/sh\nexit 67\n");
+            Process.Start("chmod", "+x " + Path.Combine(dir, "msiexec")).WaitForExit();
+            string output;
+            Assert.Equal(255, Run(out output, "{U1}"));
+            Assert.Contains("Error occured uninstalling and cleaning up previous installs", output);
+            Assert.True(Directory.Exists(Key("", "{p1}")));
+            Assert.True(Directory.Exists(Key("wow6432node/", "{p1}")));
         }
 
         [Fact]

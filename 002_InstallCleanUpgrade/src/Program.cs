@@ -58,9 +58,12 @@ namespace InstallCleanUpgrade
                     proc.Verb = "runas";
                     P.StartInfo = proc;
                     P.Start();
-                    // The wait is capped at three minutes and the exit code is not read, so
-                    // cleanup proceeds even if msiexec is still running or failed.
-                    P.WaitForExit(180000);
+                    // The wait is capped at three minutes. Cleanup follows only an uninstall that
+                    // finished and succeeded (3010: a restart is needed); otherwise the run fails.
+                    if (!P.WaitForExit(180000) || (P.ExitCode != 0 && P.ExitCode != 3010))
+                    {
+                        throw new Exception("msiexec /x " + code + " did not finish or failed");
+                    }
 
                     //cleaning up IS workdir
                     var productToForget = Path.Combine(workDir, code);
