@@ -273,7 +273,8 @@ namespace NorsaTo.ViewModels
 		public void OnRequestClose()
 		{
 			// While applying, closing only asks to cancel and records the answer in Canceled.
-			// OnExecuteError then returns Cancel to the engine, and the window stays open.
+			// The progress handlers and OnExecuteError then return Cancel to the engine, and the
+			// window stays open.
 			if (installState == InstallationState.Applying)
 			{
 				lock (this)
@@ -450,6 +451,7 @@ namespace NorsaTo.ViewModels
 		private void OnCacheAcquireProgress(object sender, CacheAcquireProgressEventArgs e)
 		{
 			this.overallCacheProgress = e.OverallPercentage;
+			e.Result = Canceled ? Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Result.Cancel : Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Result.Ok;
 			// Integer average over phases, e.g. 2 phases with cache 100 and execute 51 gives 151 /
 			// 2 = 75.
 			this.UpdateViewModel.CurrentProgress = (this.overallCacheProgress + this.overallExecuteProgress) / this.phaseCount;
@@ -457,6 +459,7 @@ namespace NorsaTo.ViewModels
 		private void OnExecuteProgress(object sender, ExecuteProgressEventArgs e)
 		{
 			this.overallExecuteProgress = e.OverallPercentage;
+			e.Result = Canceled ? Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Result.Cancel : Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Result.Ok;
 			this.UpdateViewModel.CurrentProgress = (this.overallCacheProgress + this.overallExecuteProgress) / this.phaseCount;
 		}
 

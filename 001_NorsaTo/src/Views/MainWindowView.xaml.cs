@@ -23,9 +23,9 @@ namespace NorsaTo.Views
 
             InitializeComponent();
 
-            // The handle is read after InitializeComponent; it stays zero until the window is
-            // shown.
-            viewModel.ViewWindowHandle = new WindowInteropHelper(this).Handle;
+            // The handle is created here, before the window is shown, so Apply gets a parent
+            // window for the engine's prompts.
+            viewModel.ViewWindowHandle = new WindowInteropHelper(this).EnsureHandle();
         }
 
         private void Background_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
