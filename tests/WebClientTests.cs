@@ -57,6 +57,9 @@ namespace SpotMonitor.Tests
                 Assert.Equal("d3", (string)JObject.Parse(reader.ReadToEnd())["content"][0]["id"]);
             }
             Assert.Equal(session, headers.SessionId);
+
+            IWebServiceClient noHeaders = new CloudServiceClient(server.Url, auth, null, "c2");
+            Assert.Contains("d3", WebClientUtils.GetResponseString(noHeaders, RequestType.ApiCall, "/devices", CancellationToken.None).Result);
         }
 
         [Fact]
@@ -81,6 +84,24 @@ namespace SpotMonitor.Tests
                 new TokenAuthSession(Login("viewer@example.com", "secret")), headers).CreateCloudClient(server.Url, "d3", "c2");
             WebClientUtils.GetResponseString(otherCompany, RequestType.ApiCall, "/perms/tags", CancellationToken.None).Wait();
             Assert.Equal(ConnectionType.ManualNat, otherCompany.ConnectionType);
+        }
+
+        [Fact]
+        public void ALoginForgottenByResetLeavesTheNextLoginItsResultAndTheReplyKeepsWholeValues()
+        {
+            var clock = new ShiftedClock();
+            var session = new CloudDeviceLoginSession(new CloudServiceClient(server.Url,
+                new TokenAuthSession(Login("viewer@example.com", "secret")), headers, "c1"), "d1", TaskScheduler.Default, clock);
+            Task<DeviceLoginInfo> forgotten = session.Login(CancellationToken.None);
+            session.Reset();
+            clock.Shift = TimeSpan.FromSeconds(10);
+            DeviceLoginInfo info = session.Login(CancellationToken.None).Result;
+            Assert.Same(info, session.LoginInfo);
+            Assert.True(forgotten.IsFaulted);
+
+            DeviceLoginInfo reply = InternalUtils.ParseLoginResponse(StreamUtils.MakeStream("dvr.example\n$PROTOCOL=https\n$SSOTKP=abc==\n"), true);
+            Assert.Equal("abc==", reply.SsoTokenInfo.Token);
+            Assert.Equal("https://dvr.example/", reply.SsoTokenInfo.HostBase);
         }
 
         [Fact]

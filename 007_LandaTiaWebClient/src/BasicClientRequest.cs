@@ -236,7 +236,10 @@ namespace LandaTia.WebClient
               string location = resp.GetResponseHeader(LocationHeader);
               // A 302 without a Location header is returned as a final response.
               if (location != null)
+              {
+                resp.Close();
                 return new RedirectableResult(location);
+              }
             }
             return new RedirectableResult(resp);
           }
@@ -245,6 +248,7 @@ namespace LandaTia.WebClient
             cancelToken.ThrowIfCancellationRequested();
             Log.WarnFormat("GetResponseAsync({0} {1}) timeout after: {2} ms",
               request.Method, request.RequestUri, RequestTimeoutMSecs);
+            request.Abort();
             throw new RequestException(WebExceptionStatus.Timeout);
           }
         }
@@ -310,7 +314,10 @@ namespace LandaTia.WebClient
               // resend the request.
               string location = resp.GetResponseHeader(LocationHeader);
               if (location != null)
+              {
+                resp.Close();
                 return new RedirectableResult(location);
+              }
             }
             return new RedirectableResult(resp);
           }
@@ -319,6 +326,7 @@ namespace LandaTia.WebClient
             cancelToken.ThrowIfCancellationRequested();
             Log.WarnFormat("GetResponseAsync({0} {1}) timeout after: {2} ms",
               request.Method, request.RequestUri, RequestTimeoutMSecs);
+            request.Abort();
             throw new RequestException(WebExceptionStatus.Timeout);
           }
         }

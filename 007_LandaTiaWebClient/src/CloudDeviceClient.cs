@@ -122,6 +122,7 @@ namespace LandaTia.WebClient
             private readonly string relativeUrl;
             private string contentType;
             private IWebServiceRequest innerRequest;
+            private MemoryStream body;
             private readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>();
 
             public CloudDeviceRequest(CloudDeviceClient client, string method, RequestType type, string relativeUrl)
@@ -151,10 +152,11 @@ namespace LandaTia.WebClient
             public async Task<Stream> GetRequestStreamAsync(CancellationToken cancelToken)
             {
                 var info = await client.GetLoginInfo(cancelToken);
-                // Building the inner request here means a body written to this stream belongs to
-                // this inner request; a 401 retry builds a new one and does not resend that body.
                 innerRequest = MakeRequest(method, info, relativeUrl);
-                return await innerRequest.GetRequestStreamAsync(cancelToken);
+                // The body is kept here and written into the inner request when the response is
+                // asked for, so a 401 retry, which builds a new inner request, sends it again.
+                body = new MemoryStream();
+                return body;
             }
 
             public async Task<IWebServiceResponse> GetLoginResponseAsync(CancellationToken cancelToken)
@@ -204,6 +206,12 @@ namespace LandaTia.WebClient
                 {
                     DeviceLoginInfo info = await client.GetLoginInfo(cancelToken);
                     innerRequest = MakeRequest(method, info, relativeUrl);
+                }
+                if (body != null)
+                {
+                    byte[] bytes = body.ToArray();
+                    using (Stream stream = await innerRequest.GetRequestStreamAsync(cancelToken))
+                        await stream.WriteAsync(bytes, 0, bytes.Length, cancelToken);
                 }
 
                 var response = await innerRequest.GetResponseAsync(cancelToken);

@@ -100,7 +100,8 @@ namespace LandaTia.WebClient
           }
         }
         pendingLogins.Add(source);
-        cancelToken.Register(() => OnLoginRequestCanceled(source));
+        CancellationTokenRegistration registration = cancelToken.Register(() => OnLoginRequestCanceled(source));
+        source.Task.ContinueWith(t => registration.Dispose(), TaskScheduler.Default);
         return source.Task;
       }
     }
@@ -119,7 +120,7 @@ namespace LandaTia.WebClient
         }
         foreach (TaskCompletionSource<DeviceLoginInfo> pendingSource in pendingLogins)
         {
-          pendingSource.SetException(new Exception("Reset login information requested."));
+          pendingSource.TrySetException(new Exception("Reset login information requested."));
         }
         pendingLogins.Clear();
         loginTask = null;
@@ -135,10 +136,11 @@ namespace LandaTia.WebClient
         if (pendingLogins.Count == 0 && loginTask != null)
         {
           // When the last waiter cancels, the login itself is cancelled and forgotten, so a later
-          // Login can start a new one.
+          // Login can start a new one at once: the attempt did not fail.
           cancelSource.Cancel();
           loginTask = null;
           cancelSource = null;
+          lastLoginAttempt = DateTime.MinValue;
         }
       }
     }
@@ -148,11 +150,17 @@ namespace LandaTia.WebClient
       List<TaskCompletionSource<DeviceLoginInfo>> waitingLogins = new List<TaskCompletionSource<DeviceLoginInfo>>();
       lock (sync)
       {
+        // A login that Reset or the last cancel has forgotten leaves the session to the next one.
+        if (task != loginTask)
+          return;
         // Waiters are copied and the list cleared under the lock; their tasks are completed
         // outside it so continuations cannot run inside the lock.
         waitingLogins.AddRange(pendingLogins);
         if (task.Status == TaskStatus.RanToCompletion)
           LoginInfo = task.Result;
+        // Only a failed attempt starts the cooldown.
+        if (LoginInfo != null)
+          lastLoginAttempt = DateTime.MinValue;
         loginTask = null;
         cancelSource = null;
         pendingLogins.Clear();
@@ -162,7 +170,7 @@ namespace LandaTia.WebClient
         // A null LoginInfo, whether from a failure or a null parse, gives each waiter an error.
         if (LoginInfo != null)
         {
-          waitingSource.SetResult(LoginInfo);
+          waitingSource.TrySetResult(LoginInfo);
         }
         else
         {
@@ -175,13 +183,15 @@ namespace LandaTia.WebClient
 
     private async Task<DeviceLoginInfo> DoLogin()
     {
+      // Taken now: Reset or the last cancel may clear the field while the probe runs.
+      CancellationToken cancelToken = cancelSource.Token;
       // Any failure of the probe counts as not reachable, which asks for a relayed or NAT
       // connection.
       bool canReachLocally = await CheckLocalReachability();
       string url = $"/device/login/{deviceId}?rhttpl=1&v=2&rhttpf=0" +
         (canReachLocally ? "&rhttpt=1" : "");
       IWebServiceRequest request = client.CreateRequest("GET", RequestType.ApiCall, url);
-      IWebServiceResponse response = await request.GetResponseAsync(cancelSource.Token);
+      IWebServiceResponse response = await request.GetResponseAsync(cancelToken);
       DeviceLoginInfo loginInfo = InternalUtils.ParseLoginResponse(response.GetResponseStream(), UseHttpsByDefault);
       if (loginInfo == null)
         return null;

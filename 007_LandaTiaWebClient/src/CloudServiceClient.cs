@@ -81,9 +81,9 @@ namespace LandaTia.WebClient
     }
     private void OnResponseReceived(IWebServiceRequest request, IWebServiceResponse response)
     {
-      // The handler detaches itself, so each request updates the session ID once; this assumes
-      // sessionHeaders is not null.
-      sessionHeaders.UpdateSessionIdFromResponse(response);
+      // The handler detaches itself, so each request updates the session ID once; a client
+      // without session headers has none to update.
+      sessionHeaders?.UpdateSessionIdFromResponse(response);
       ((BasicClientRequest)request).ResponseReceived -= OnResponseReceived;
     }
 

@@ -29,9 +29,8 @@ namespace LandaTia.WebClient
                         localHostName = line; //first line is the host name
                     else
                     {
-                        // Split is on every '=', so only the text before a second '=' is kept as
-                        // the value.
-                        var split = line.Split('=');
+                        // Split is on the first '=' only, so a value may hold '=' itself.
+                        var split = line.Split(new[] { '=' }, 2);
                         if (split.Length > 1)
                         {
                             switch (split[0])
@@ -67,10 +66,10 @@ namespace LandaTia.WebClient
             if (localHostName == null)
                 return null;
 
-            // The base URL may fall back to http when no port is given, but the SSO URL always
-            // goes through that same fallback.
+            // The base URL may fall back to http when no port is given; the SSO URL keeps the
+            // reply's protocol.
             result.BaseUrl = MakeDeviceUrl(protocol, localHostName, !useHttpsByDefault);
-            var ssoUri = MakeDeviceUrl(protocol, localHostName, true);
+            var ssoUri = MakeDeviceUrl(protocol, localHostName, false);
             result.SsoTokenInfo = new SsoTokenInfo(ssoUri.ToString(), ssoToken, cookies);
             return result;
         }

@@ -31,10 +31,8 @@ namespace LandaTia.WebClient
       get
       {
         // An empty string means no session ID yet.
-        if (!headers.ContainsKey(SessionHeaders.SessionIdField))
-          return "";
-
-        return headers[SessionHeaders.SessionIdField];
+        string sessionId;
+        return headers.TryGetValue(SessionHeaders.SessionIdField, out sessionId) ? sessionId : "";
       }
     }
 
@@ -42,10 +40,8 @@ namespace LandaTia.WebClient
     {
       get
       {
-        if (!headers.ContainsKey(SessionHeaders.MfaTokenField))
-          return "";
-
-        return headers[SessionHeaders.MfaTokenField];
+        string mfaToken;
+        return headers.TryGetValue(SessionHeaders.MfaTokenField, out mfaToken) ? mfaToken : "";
       }
     }
 
@@ -96,7 +92,8 @@ namespace LandaTia.WebClient
       string discard;
       if (headers.ContainsKey(SessionHeaders.SessionIdField))
       {
-         if (!headers.TryRemove(SessionHeaders.SessionIdField, out discard))
+         // Another thread clearing it at the same time is no failure.
+         if (!headers.TryRemove(SessionHeaders.SessionIdField, out discard) && headers.ContainsKey(SessionHeaders.SessionIdField))
          {
           throw new Exception("Unable to remove SessionId: " + discard + " from header");
         }
