@@ -102,6 +102,10 @@ namespace SpotMonitor.Tests
             Assert.Contains("VIDEO_LIVE", dvr.Permissions);
             api.GetCameras(client).Wait();
             Assert.Equal(3, api.Cameras.Cameras.Count);
+
+            // A recorder that answers with no permissions at all.
+            var tagless = new Dvr { HostName = "127.0.0.1", Port = server.Port, SecureHttp = false, UserName = "installer", Password = "setuppass" };
+            Assert.Equal(ConnectionStatus.Valid, new PermissionRetriever(ClientManager(null)).RetrieveDvrPermissionsAsync(tagless).Result.Status);
         }
 
         [Fact]
@@ -171,8 +175,13 @@ namespace SpotMonitor.Tests
             string first = Token(tokens.createRequester("cam1", endpoint));
             Assert.Equal(first, Token(tokens.createRequester("cam1", endpoint)));
             clock.Shift = TimeSpan.FromMinutes(2);
-            Assert.NotEqual(first, Token(tokens.createRequester("cam1", endpoint)));
+            string renewed = Token(tokens.createRequester("cam1", endpoint));
+            Assert.NotEqual(first, renewed);
             Assert.Null(tokens.createRequester("no-such-camera", endpoint));
+
+            // A cloud recorder's camera of the same id has a token of its own.
+            var cloudDvr = new Dvr { UserName = "viewer@example.com", CloudId = "d1", CompanyId = "c1" };
+            Assert.NotEqual(renewed, Token(new StreamTokenRetriever(ClientManager(SignIn("viewer@example.com").AuthSession), cloudDvr, "cam1", TaskScheduler.Default, clock)));
         }
 
         [Fact]

@@ -221,6 +221,9 @@ namespace SpotMonitor.Tests
             Assert.Equal("Camera cam2", camera.OsdViewModel.CameraName);
             Assert.True(surface.Display.Started);
 
+            camera.DisconnectStreamState(StreamName.LOW_QUALITY);
+            Assert.Equal("rtsp://127.0.0.1/cam2/low", camera.StreamInfo.RtspUrl.ToString());
+
             camera.Remove.Execute(null);
             Assert.False(camera.HasVideo);
             Assert.Equal(MediaStatus.Idle, camera.GetVideoStatus());

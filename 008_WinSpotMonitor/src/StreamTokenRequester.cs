@@ -68,13 +68,16 @@ namespace WinSpotMonitor
             {
                 CloudContent<StreamToken> cloudContent = JsonConvert.DeserializeObject<CloudContent<StreamToken>>(response.Result);
 
-                // A response without content or with an empty token invokes no callback at all,
-                // leaving the requester waiting.
+                // A response without content or with an empty token reports a failure.
                 if (cloudContent.Content != null && !string.IsNullOrEmpty(cloudContent.Content.Token))
                 {
                     // ExpirySeconds is the token lifetime in seconds, e.g. 300 becomes a
                     // five-minute TimeSpan.
                     callback(true, cloudContent.Content.Token, TimeSpan.FromSeconds(cloudContent.Content.ExpirySeconds));
+                }
+                else
+                {
+                    callback(false, null, TimeSpan.Zero);
                 }
             }
             catch (Exception e)

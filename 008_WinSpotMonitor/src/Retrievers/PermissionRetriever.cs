@@ -74,10 +74,10 @@ namespace WinSpotMonitor.Retrievers
             try
             {
                 var result = JsonConvert.DeserializeObject<CloudContent<List<string>>>(response);
-                if (result != null)
+                if (result != null && result.Content != null)
                 {
                     // Replaces the recorder's permissions only when something parsed, so earlier
-                    // permissions stay after a bad response.
+                    // permissions stay after a bad response or one without content.
                     dvr.Permissions = new ReadOnlyCollection<string>(result.Content);
                 }
             }

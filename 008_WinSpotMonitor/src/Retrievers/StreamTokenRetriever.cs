@@ -16,7 +16,7 @@ namespace WinSpotMonitor.Retrievers
 {
     /// <summary>
     /// Gets stream tokens per camera and keeps them in a cache shared by all instances and keyed
-    /// only by camera id. The dictionary has no lock.
+    /// by recorder and camera id. The dictionary has no lock.
     /// </summary>
     public class StreamTokenRetriever : IStreamTokenRequester
     {
@@ -39,6 +39,7 @@ namespace WinSpotMonitor.Retrievers
 
         private readonly IWebServiceClient client;
         private readonly String cameraId;
+        private readonly String tokenKey;
         private readonly TaskScheduler taskScheduler;
         private readonly TimeSpan reattemptWaitInterval = TimeSpan.FromMilliseconds(20);
         private readonly CancellationToken cancelToken;
@@ -48,6 +49,8 @@ namespace WinSpotMonitor.Retrievers
         {
             client = clientManager.GetWebServiceClient(dvr);
             this.cameraId = cameraId;
+            // Two recorders may have cameras with the same id.
+            tokenKey = dvr.UniqueId() + "/" + cameraId;
             this.taskScheduler = taskScheduler;
             this.timeProvider = timeProvider;
             cancelToken = new CancellationToken();
@@ -65,13 +68,13 @@ namespace WinSpotMonitor.Retrievers
         {
             StreamTokenInfo cachedTokenInfo;
 
-            if (StreamTokens.ContainsKey(cameraId))
+            if (StreamTokens.ContainsKey(tokenKey))
             {
                 //check if token expired
-                cachedTokenInfo = StreamTokens[cameraId];
+                cachedTokenInfo = StreamTokens[tokenKey];
                 if (cachedTokenInfo.Expired())
                 {
-                    StreamTokens.Remove(cameraId);
+                    StreamTokens.Remove(tokenKey);
                     RetrieveNewToken(callback);
                 }
                 else
@@ -102,7 +105,7 @@ namespace WinSpotMonitor.Retrievers
                 bool finalTry = tryNum == ReattemptTimes;
                 // HandleResponse runs on taskScheduler. The await finishes only after success has
                 // been set.
-                await jsonTask.ContinueWith(task => HandleResponse(task, callback, cameraId, out success, finalTry), taskScheduler);
+                await jsonTask.ContinueWith(task => HandleResponse(task, callback, tokenKey, out success, finalTry), taskScheduler);
                 if (success)
                     break;
                 await Task.Delay(reattemptWaitInterval, cancelToken);
@@ -111,11 +114,10 @@ namespace WinSpotMonitor.Retrievers
         }
 
         /// <summary>
-        /// A failed callback is sent only when an exception occurs on the last try. A response that
-        /// parses but has an empty token just counts as a failed attempt, so after five of those
-        /// the caller gets no callback.
+        /// A failed callback is sent only on the last try, when it throws or its response has no
+        /// token.
         /// </summary>
-        private void HandleResponse(Task<string> response, StreamTokenCallback callback, String cameraId, out bool success, bool finalTry)
+        private void HandleResponse(Task<string> response, StreamTokenCallback callback, String tokenKey, out bool success, bool finalTry)
         {
             success = false;
             try
@@ -128,14 +130,18 @@ namespace WinSpotMonitor.Retrievers
                 {
                     var streamToken = result.Content;
                     //add to cache of tokens
-                    if (StreamTokens.ContainsKey(cameraId))
-                        StreamTokens.Remove(cameraId);
+                    if (StreamTokens.ContainsKey(tokenKey))
+                        StreamTokens.Remove(tokenKey);
 
                     // The new token replaces any cached one before the callback runs.
-                    StreamTokens.Add(cameraId, new StreamTokenInfo(streamToken, timeProvider));
+                    StreamTokens.Add(tokenKey, new StreamTokenInfo(streamToken, timeProvider));
 
                     success = true;
                     callback(true, streamToken.Token,TimeSpan.FromSeconds(result.Content.ExpirySeconds));
+                }
+                else if (finalTry)
+                {
+                    callback(false, null, TimeSpan.Zero);
                 }
             }
             catch (Exception ex)

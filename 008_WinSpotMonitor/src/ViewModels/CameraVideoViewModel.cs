@@ -286,9 +286,8 @@ namespace WinSpotMonitor.ViewModels
             Disconnect();
             EventNotifier.NotifyEvent(this,VideoDisplayStateChanged, new VideoDisplayStateEventArgs(camera.Id, VideoDisplayState.VideoHidden));
             currentStreamName = selectedStreamName;
-            // The result is discarded, so StreamInfo keeps the previous value while
-            // namedLiveStream and any error are refreshed.
-            GetLiveStreamInfo(camera, selectedStreamName, DvrInfo.Dvr.ResolvedIpAddress);
+            // StreamInfo follows the selected stream, so the next Show plays it.
+            StreamInfo = GetLiveStreamInfo(camera, selectedStreamName, DvrInfo.Dvr.ResolvedIpAddress);
 
         }
 
@@ -469,7 +468,8 @@ namespace WinSpotMonitor.ViewModels
                         EventNotifier.NotifyEvent(this, VideoDisplayStateChanged, new VideoDisplayStateEventArgs(camera.Id, VideoDisplayState.Error));
                     }
                     // A missing-stream-data error from the pane overrides the camera's own status.
-                    if (videoPane.VideoErrorType == MediaErrorType.NoStreamData)
+                    // Before Show, or after Hide, there is no pane to ask.
+                    if (videoPane?.VideoErrorType == MediaErrorType.NoStreamData)
                     {
                         SetError(videoPane.VideoErrorType);
                     }
@@ -477,7 +477,7 @@ namespace WinSpotMonitor.ViewModels
                     {
                         CameraStatusError();
                     }
-                    else if (camera.Status == CameraStatus.Ok && videoPane.VideoStatus == MediaStatus.MediaPresent)
+                    else if (camera.Status == CameraStatus.Ok && videoPane?.VideoStatus == MediaStatus.MediaPresent)
                     {
                         EventNotifier.NotifyEvent(this, VideoDisplayStateChanged, new VideoDisplayStateEventArgs(camera.Id, VideoDisplayState.VideoShowing));
                         ClearError();
