@@ -32,14 +32,15 @@ namespace WinSpotMonitor
 
         public async Task<bool> GetCameras(IWebServiceClient client)
         {
-            Stream response = await WebClientUtils.GetResponseStream(client, RequestType.ApiCall, "/cameras", cancelToken);
+            using (Stream response = await WebClientUtils.GetResponseStream(client, RequestType.ApiCall, "/cameras", cancelToken))
+            {
+                // create a Json serializer for the type you want to deserialize
+                DataContractJsonSerializer serializer = new DataContractJsonSerializer(cameras.GetType());
 
-            // create a Json serializer for the type you want to deserialize
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(cameras.GetType());
-
-            // Replaces the whole camera set; if deserialization throws, the previous value is kept
-            // and the exception reaches the awaiting caller.
-            cameras = (CameraDef)serializer.ReadObject(response);
+                // Replaces the whole camera set; if deserialization throws, the previous value is kept
+                // and the exception reaches the awaiting caller.
+                cameras = (CameraDef)serializer.ReadObject(response);
+            }
             
             return true;
         }
@@ -50,13 +51,14 @@ namespace WinSpotMonitor
         /// </summary>
         public async Task<bool> GetCameras(IWebServiceClient client, string deviceId)
         {
-            Stream response = await WebClientUtils.GetResponseStream(client, RequestType.ApiCall,
-                string.Format("/device/{0}/cameras", deviceId), cancelToken);
+            using (Stream response = await WebClientUtils.GetResponseStream(client, RequestType.ApiCall,
+                string.Format("/device/{0}/cameras", deviceId), cancelToken))
+            {
+                // create a Json serializer for the type you want to deserialize
+                var serializer = new DataContractJsonSerializer(cameras.GetType());
 
-            // create a Json serializer for the type you want to deserialize
-            var serializer = new DataContractJsonSerializer(cameras.GetType());
-
-            cameras = (CameraDef)serializer.ReadObject(response);
+                cameras = (CameraDef)serializer.ReadObject(response);
+            }
 
             return true;
         }
@@ -77,12 +79,13 @@ namespace WinSpotMonitor
             // empty rather than stale.
             companies = new CompanyInfoDef();
 
-            Stream response = await WebClientUtils.GetResponseStream(client, RequestType.ApiCall, "/companies", cancelToken);
+            using (Stream response = await WebClientUtils.GetResponseStream(client, RequestType.ApiCall, "/companies", cancelToken))
+            {
+                // create a Json serializer for the type you want to deserialize
+                DataContractJsonSerializer serializer = new DataContractJsonSerializer(companies.GetType());
 
-            // create a Json serializer for the type you want to deserialize
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(companies.GetType());
-
-            companies = (CompanyInfoDef)serializer.ReadObject(response);
+                companies = (CompanyInfoDef)serializer.ReadObject(response);
+            }
         }
 
         public async Task GetDevices(IWebServiceClient client)
@@ -90,12 +93,13 @@ namespace WinSpotMonitor
             // Reset before the request, so if it fails, Devices is left empty rather than stale.
             devices = new CompanyDevicesDef();
 
-            Stream response = await WebClientUtils.GetResponseStream(client, RequestType.ApiCall, "/devices", cancelToken);
+            using (Stream response = await WebClientUtils.GetResponseStream(client, RequestType.ApiCall, "/devices", cancelToken))
+            {
+                // create a Json serializer for the type you want to deserialize
+                DataContractJsonSerializer serializer = new DataContractJsonSerializer(devices.GetType());
 
-            // create a Json serializer for the type you want to deserialize
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(devices.GetType());
-
-            devices = (CompanyDevicesDef)serializer.ReadObject(response);
+                devices = (CompanyDevicesDef)serializer.ReadObject(response);
+            }
         }
     }
 }

@@ -139,10 +139,10 @@ namespace WinSpotMonitor
                     {
                         // Blocks the calling thread for fifteen seconds before restarting video.
                         Thread.Sleep(15000);//give the SDK some time to restore SSL connection
-                        // The current view is shown again in every case; sequencing only makes
-                        // sense with at least two panes.
-                        currentVideoViewModel.Show();
-                        if (config.Displays[displayNum].Sequence && config.Displays[displayNum].Panes.Count > 1)
+                        // The current view, if the display has one, is shown again; sequencing
+                        // only makes sense on an enabled display with at least two panes.
+                        currentVideoViewModel?.Show();
+                        if (config.Displays[displayNum].Enabled && config.Displays[displayNum].Sequence && config.Displays[displayNum].Panes.Count > 1)
                         {
                             sequenceTimer.Interval = TimeSpan.FromSeconds(config.Displays[displayNum].Panes[currentPaneIndex].Delay);
                             sequenceTimer.Start();
@@ -154,7 +154,7 @@ namespace WinSpotMonitor
                     isSleeping = true;
                     if (sequenceTimer.IsEnabled) sequenceTimer.Stop();
                     videoStatusTimer.Stop();
-                    currentVideoViewModel.Hide();
+                    currentVideoViewModel?.Hide();
                     break;
                 default:
                     break;
@@ -246,6 +246,8 @@ namespace WinSpotMonitor
             sequenceTimer.Stop();
             videoStatusTimer.Tick -= videoStatusTimer_Tick;
             videoStatusTimer.Stop();
+            displayCheckTimer.Tick -= displayCheckTimer_Tick;
+            displayCheckTimer.Stop();
             SystemEvents.PowerModeChanged -= OnPowerChange;
         }
 
@@ -338,9 +340,8 @@ namespace WinSpotMonitor
                 displayCheckTimer.Start();
             }
 
-            // Checked even when the display is disabled, in which case no window exists and each
-            // tick returns early or fails on it.
-            if (config.Displays[displayNum].Sequence && config.Displays[displayNum].Panes.Count > 1)
+            // A disabled display has no window to sequence.
+            if (config.Displays[displayNum].Enabled && config.Displays[displayNum].Sequence && config.Displays[displayNum].Panes.Count > 1)
             {
                 sequenceTimer.Interval = TimeSpan.FromSeconds(config.Displays[displayNum].Panes[currentPaneIndex].Delay);
                 sequenceTimer.Start();

@@ -102,7 +102,7 @@ namespace WinSpotMonitor
                 return;
             }
 
-            // Assumes a pane is selected; with index -1 this indexer throws.
+            // A pane is selected: without one, PaneSelectionChanged disables the editors.
             displayConfig.Panes[index].Division = ((Constants.StringComboBoxOption) cmbDivision.SelectedItem).Name;
             var cameras = displayConfig.Panes[index].Cameras;
 
@@ -310,8 +310,9 @@ namespace WinSpotMonitor
             }
             else if (index < 0)
             {
-                // With no selection there is no pane to show, so the editors keep their previous
-                // values.
+                // With no selection there is no pane to show or edit, so the editors keep their
+                // previous values and are disabled.
+                gridPane.IsEnabled = false;
                 return;
             }
             else
@@ -347,12 +348,13 @@ namespace WinSpotMonitor
         private void txtDelayTime_TextChanged(object sender, TextChangedEventArgs e)
         {
             int index = datagridSequencePanes.SelectedIndex;
-            // An empty box is skipped so the stored delay keeps its last value while the user
-            // retypes.
-            if (displayConfig == null || txtDelayTime.Text == "")
+            // An empty box, or pasted text that is no whole number in range, is skipped so the
+            // stored delay keeps its last value while the user retypes.
+            int delay;
+            if (displayConfig == null || !int.TryParse(txtDelayTime.Text, out delay))
                 return;
 
-            displayConfig.Panes[index].Delay = Convert.ToInt32(txtDelayTime.Text);
+            displayConfig.Panes[index].Delay = delay;
         }
 
         private void cmbStreamQuality_SelectionChanged(object sender, SelectionChangedEventArgs e)

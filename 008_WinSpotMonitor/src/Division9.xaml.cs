@@ -104,6 +104,8 @@ namespace WinSpotMonitor
                         divBtn.Content = (String) this.FindResource("NotDefined");
                     //Remove Camera that was already defined in another position
                     Cameras.RemoveAt(pickCamCameras);
+                    //the camera that held this tile is replaced, so its entry goes too
+                    Cameras.RemoveAll(f => f.Position == positionNum);
                     //Place it at the end of the list, its been moved to a new position
                     Cameras.Add(camera);
                 }

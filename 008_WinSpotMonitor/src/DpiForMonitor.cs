@@ -76,8 +76,13 @@ namespace WinSpotMonitor
             {
                 return 96;
             }
-            var dpiValue = GetDeviceCaps(Graphics.FromHwnd(IntPtr.Zero).GetHdc(), (int)DeviceCap.LOGPIXELSX);
-            return dpiValue;
+            using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
+            {
+                IntPtr hdc = graphics.GetHdc();
+                var dpiValue = GetDeviceCaps(hdc, (int)DeviceCap.LOGPIXELSX);
+                graphics.ReleaseHdc(hdc);
+                return dpiValue;
+            }
         }
 
         private static bool CheckLibrary(string fileName)

@@ -751,7 +751,7 @@ namespace WinSpotMonitor
 
                     var cloudUriBuilder = new UriBuilder(configData.CloudUrl);
 
-                    cloudUriBuilder.Scheme = Uri.UriSchemeHttp;
+                    cloudUriBuilder.Scheme = Uri.UriSchemeHttps;
                     cloudUriBuilder.Port = -1;
 
                     cloudSession = new CloudSession(oscarContext.OscarContext, cloudUriBuilder.Uri, userAuthenticator.AuthSession, sessionHeaders.SessionId, "stun.videocloud.example");

@@ -30,6 +30,8 @@ namespace WinSpotMonitor
         /// </summary>
         void dispatcherTimer_Tick(object sender, EventArgs e)
         {
+            // Stopped first: the dispatcher holds a running timer, and with it this window.
+            ((DispatcherTimer)sender).Stop();
             this.Close();
         }
     }

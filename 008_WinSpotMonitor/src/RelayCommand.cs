@@ -50,6 +50,7 @@ namespace WinSpotMonitor
             remove
             {
                 CommandManager.RequerySuggested -= value;
+                this.canExecuteSubscribers.Remove(value);
             }
         }
 
@@ -63,7 +64,8 @@ namespace WinSpotMonitor
         /// </summary>
         public void Dispose()
         {
-            this.canExecuteSubscribers.ForEach(h => { CanExecuteChanged -= h; });
+            // A copy is walked, since each removal also drops the handler from the list.
+            new List<EventHandler>(this.canExecuteSubscribers).ForEach(h => { CanExecuteChanged -= h; });
             this.canExecuteSubscribers.Clear();
         }
     }

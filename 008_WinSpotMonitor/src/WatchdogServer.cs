@@ -107,7 +107,15 @@ namespace WinSpotMonitor
 
             // A single read of up to 1024 bytes; a command split across packets will not match any
             // case.
-            netStream.Read(bytes, 0, bytes.Length);
+            try
+            {
+                netStream.Read(bytes, 0, bytes.Length);
+            }
+            catch (System.IO.IOException)
+            {
+                // No command within the timeout, or the client went away: the status line is
+                // still sent.
+            }
          
             string commandString = Encoding.ASCII.GetString(bytes);
             
@@ -131,17 +139,26 @@ namespace WinSpotMonitor
             }
 
             // A close command's acknowledgement is written while UserClosing waits on the UI thread.
-            netStream.Write(message, 0, message.Length);
+            byte[] sent = message;
+            try
+            {
+                netStream.Write(sent, 0, sent.Length);
+            }
+            catch (System.IO.IOException)
+            {
+                // The client went away before the reply; the listener is re-armed all the same.
+            }
             
             client.Close();
             
             BeginTcpServer(listener);
 
             // Re-arming happens before this reset, so a connection accepted in between may see the
-            // status a second time.
-            if (Encoding.ASCII.GetString(message) != MessageOk) //reset message after it is sent once
+            // status a second time. Only the status just sent is reset: an alert set since then
+            // stays for the next connection.
+            if (Encoding.ASCII.GetString(sent) != MessageOk) //reset message after it is sent once
             {
-                message = System.Text.Encoding.ASCII.GetBytes(MessageOk);
+                Interlocked.CompareExchange(ref message, System.Text.Encoding.ASCII.GetBytes(MessageOk), sent);
             }
         }
     }

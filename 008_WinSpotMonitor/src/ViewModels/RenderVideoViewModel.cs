@@ -90,7 +90,7 @@ namespace WinSpotMonitor.ViewModels
 
         public bool IsVisible { get; set; }
 
-        public System.Collections.Generic.List<CameraVideoVisualState> VisualState { get { return cameraVideos.Select(cvvm =>  cvvm.VisualState).ToList(); } }
+        public System.Collections.Generic.List<CameraVideoVisualState> VisualState { get { lock (CameraVideos) { return cameraVideos.Select(cvvm =>  cvvm.VisualState).ToList(); } } }
 
         #endregion
 

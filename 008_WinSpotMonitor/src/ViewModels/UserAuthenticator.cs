@@ -69,7 +69,7 @@ namespace WinSpotMonitor.ViewModels
 
             try
             {
-                var data = await WebClientUtils.GetResponseString(request, CancellationToken.None);
+                var data = await WebClientUtils.GetResponseString(request, cancelToken);
                 cancelToken.ThrowIfCancellationRequested();
 
                 var json = JsonConvert.DeserializeObject<LoginResponseDto>(data);
