@@ -40,7 +40,7 @@ namespace InstallCleanUpgrade
 
             try
             {
-                var foundCodes = GetProductCode(guidList);
+                var foundCodes = GetProductCodes(guidList);
                 // A product installed both per-user and per-machine appears twice, so its
                 // uninstall and cleanup run twice.
                 foreach (var code in foundCodes)
@@ -48,19 +48,19 @@ namespace InstallCleanUpgrade
                     Console.WriteLine("Attempting to run: msiexec /qn /x " + code);
 
                     //uninstall existing version
-                    ProcessStartInfo proc = new ProcessStartInfo();
-                    Process P = new Process();
-                    proc.UseShellExecute = false;
+                    ProcessStartInfo startInfo = new ProcessStartInfo();
+                    Process process = new Process();
+                    startInfo.UseShellExecute = false;
 
-                    proc.FileName = "msiexec";
-                    proc.Arguments = " /qn /x " + code;
-                    proc.CreateNoWindow = true;
-                    proc.Verb = "runas";
-                    P.StartInfo = proc;
-                    P.Start();
+                    startInfo.FileName = "msiexec";
+                    startInfo.Arguments = " /qn /x " + code;
+                    startInfo.CreateNoWindow = true;
+                    startInfo.Verb = "runas";
+                    process.StartInfo = startInfo;
+                    process.Start();
                     // The wait is capped at three minutes. Cleanup follows only an uninstall that
                     // finished and succeeded (3010: a restart is needed); otherwise the run fails.
-                    if (!P.WaitForExit(180000) || (P.ExitCode != 0 && P.ExitCode != 3010))
+                    if (!process.WaitForExit(180000) || (process.ExitCode != 0 && process.ExitCode != 3010))
                     {
                         throw new Exception("msiexec /x " + code + " did not finish or failed");
                     }
@@ -99,7 +99,7 @@ namespace InstallCleanUpgrade
             catch { }
         }
 
-        static List<string> GetProductCode(List<string> upgradeCodes)
+        static List<string> GetProductCodes(List<string> upgradeCodes)
         {
             var ret = new List<string>();
             // WQL has no support for the WITH clause, so we must filter in code.
