@@ -38,10 +38,10 @@ namespace WSMWatchdog
 
 		private static Timer checkTimer = new Timer(CheckDelay);
         /// <summary>
-        /// CheckDelay/40 = 250 ms: the tray icon shown at startup is hidden shortly after, and the
-        /// check callback shows it again once the application is running or started.
+        /// The tray icon shown at startup is hidden 250 ms later, and the check callback shows it
+        /// again once the application is running or started.
         /// </summary>
-        private static Timer hideTrayIconTimer = new Timer(CheckDelay/40);
+        private static Timer hideTrayIconTimer = new Timer(250);
 		private static NotifyIcon notifyIcon;
 
 	    private static string executableName = ConfigurationManager.AppSettings["ExecutableName"];
