@@ -56,7 +56,7 @@ namespace NorsaTo.Controls
                 var startAngle = 90D;
                 // Angles run counter-clockwise from the top (90°); e.g. Value 25 gives 90 - 90 =
                 // 0°, the right-hand point.
-                var endAngle = Convert.ToDouble(90D - (Value / 100D) * 360D);
+                var endAngle = 90D - (Value / 100D) * 360D;
                 // Stroke thickness is taken off so the stroke stays inside the render bounds;
                 // clamped at zero for tiny sizes.
                 var width = Math.Max(0d, RenderSize.Width - StrokeThickness);
@@ -65,9 +65,9 @@ namespace NorsaTo.Controls
                 var startY = (height / 2d) * Math.Sin(startAngle * Math.PI / 180d);
                 var endX = (width / 2d) * Math.Cos(endAngle * Math.PI / 180d);
                 var endY = (height / 2d) * Math.Sin(endAngle * Math.PI / 180d);
-                var streamGemoetry = new StreamGeometry();
+                var streamGeometry = new StreamGeometry();
 
-                using (var geometryContext = streamGemoetry.Open())
+                using (var geometryContext = streamGeometry.Open())
                 {
                     // Y is subtracted because screen Y grows downward while the sine is taken in
                     // math orientation.
@@ -77,7 +77,7 @@ namespace NorsaTo.Controls
                     geometryContext.ArcTo(new Point((RenderSize.Width / 2d) + endX, (RenderSize.Height / 2d) - endY), new Size(width / 2d, height / 2d), 0d, (startAngle - endAngle > 180), SweepDirection.Clockwise, true, false);
                 }
 
-                return streamGemoetry;
+                return streamGeometry;
             }
         }
     }

@@ -125,7 +125,7 @@ namespace NorsaTo.ViewModels
 				else
 				{
 					// If the user requested cancel, ignore the error and tell the engine to quit.
-					e.Result = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Result.Cancel;
+					e.Result = Result.Cancel;
 				}
 			}
 		}
@@ -299,7 +299,7 @@ namespace NorsaTo.ViewModels
 					}
 					catch (Exception e)
 					{
-						InstallBA.Model.Engine.Log(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Verbose, "Failed to launch on exit: " + e.Message);
+						InstallBA.Model.Engine.Log(LogLevel.Verbose, "Failed to launch on exit: " + e.Message);
 					}
 				}
 				InstallBA.MainView.Close();
@@ -451,7 +451,7 @@ namespace NorsaTo.ViewModels
 		private void OnCacheAcquireProgress(object sender, CacheAcquireProgressEventArgs e)
 		{
 			this.overallCacheProgress = e.OverallPercentage;
-			e.Result = Canceled ? Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Result.Cancel : Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Result.Ok;
+			e.Result = Canceled ? Result.Cancel : Result.Ok;
 			// Integer average over phases, e.g. 2 phases with cache 100 and execute 51 gives 151 /
 			// 2 = 75.
 			this.UpdateViewModel.CurrentProgress = (this.overallCacheProgress + this.overallExecuteProgress) / this.phaseCount;
@@ -459,7 +459,7 @@ namespace NorsaTo.ViewModels
 		private void OnExecuteProgress(object sender, ExecuteProgressEventArgs e)
 		{
 			this.overallExecuteProgress = e.OverallPercentage;
-			e.Result = Canceled ? Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Result.Cancel : Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Result.Ok;
+			e.Result = Canceled ? Result.Cancel : Result.Ok;
 			this.UpdateViewModel.CurrentProgress = (this.overallCacheProgress + this.overallExecuteProgress) / this.phaseCount;
 		}
 
