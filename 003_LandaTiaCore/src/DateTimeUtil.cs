@@ -32,7 +32,6 @@ namespace LandaTia.Core
         /// 10,000 × 1000 = 10,000,000 ticks per second.
         /// </summary>
         private const long TicksPerSecond = TicksPerMillisecond * MillisecondsPerSecond; //~1s
-        private static readonly TimeSpan SecondsDelta = new TimeSpan(0, 0, 1);
 
         public static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 

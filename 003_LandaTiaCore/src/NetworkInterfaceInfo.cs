@@ -19,7 +19,7 @@ namespace LandaTia.Core
 
         public List<IPAddress> GetInterfacesAddresses()
         {
-            var interfaceAdresses = new List<IPAddress>();
+            var interfaceAddresses = new List<IPAddress>();
             // Every interface is examined, whatever its operational status.
             foreach (NetworkInterface networkInterface in NetworkInterface.GetAllNetworkInterfaces())
             {
@@ -32,7 +32,7 @@ namespace LandaTia.Core
                         && !unicastIpAddressInformation.Address.IsIPv6LinkLocal
                         && !(unicastIpAddressInformation.Address.ToString().StartsWith(Ipv4LinkLocalPrefix)))
                     {
-                        interfaceAdresses.Add(unicastIpAddressInformation.Address);
+                        interfaceAddresses.Add(unicastIpAddressInformation.Address);
                         // Takes the first qualifying address only; an interface with both IPv4 and
                         // IPv6 contributes whichever is listed first.
                         break;
@@ -40,7 +40,7 @@ namespace LandaTia.Core
                 }
             }
 
-            return interfaceAdresses;
+            return interfaceAddresses;
         }
     }
 }

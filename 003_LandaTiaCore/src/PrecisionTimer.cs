@@ -51,7 +51,7 @@ namespace LandaTia.Core
         {
             get
             {
-                var currentCount = (long)0;
+                long currentCount = 0;
                 QueryPerformanceCounter(ref currentCount);
 
                 // Multiplying before dividing keeps sub-second precision. At 10,000,000 counts per
