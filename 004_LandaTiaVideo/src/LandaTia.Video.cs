@@ -1,5 +1,4 @@
 using System;
-using LandaTia.Video;
 using System.Net;
 using System.Collections.Generic;
 using LandaTia.Video.Interfaces;
@@ -69,7 +68,7 @@ namespace LandaTia.Video
 		/// <param name="viewWidth"></param>
 		/// <param name="viewHeight"></param>		
 		/// <returns></returns>
-        public LandaTia.Video.Interfaces.IVideoSurface Create(LandaTia.Video.Interfaces.IOscarContext context, int viewWidth, int viewHeight)
+        public IVideoSurface Create(IOscarContext context, int viewWidth, int viewHeight)
 		{
 			// MaxRenderDelay is copied onto each surface when it is created, so changing it later
 			// does not affect surfaces that already exist.

@@ -3,7 +3,7 @@ using System;
 namespace LandaTia.Video
 {
 	/// <summary>
-	/// This calls holds the necessary information to create an RTSP stream
+	/// This class holds the necessary information to create an RTSP stream
 	/// </summary>
 	public class StreamInfo
 	{ 
