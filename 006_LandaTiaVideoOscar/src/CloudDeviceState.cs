@@ -32,7 +32,7 @@ namespace LandaTia.Video.Oscar
                 if (!assigned)
                 {
                     if ((cleanupFlags & 1u) != 0u) {
-                        cleanupFlags = ((uint)(cleanupFlags & 4294967294L));
+                        cleanupFlags &= ~1u;
                         ((IDisposable)e).Dispose();
                     }
                 }

@@ -27,9 +27,9 @@ public unsafe uint Value {
 }
 
 [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool v) 
+protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) 
 {
-if (v)
+if (disposing)
 {
 try
 {

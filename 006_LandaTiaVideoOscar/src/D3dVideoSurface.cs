@@ -82,9 +82,8 @@ namespace LandaTia.Video.Oscar
                 // The handle is fetched from native code on every read and is never cached, so a
                 // reset shows up on the next read.
                 IntPtr result = new IntPtr(NativeMethods.GetD3dSurface(this.nativeSurface.op_MemberSelection()));
-                IntPtr retval = result;
                 GC.KeepAlive(this);
-                return (retval);
+                return result;
             }
         }
 

@@ -193,9 +193,9 @@ throw new OscarException("Unsupported fisheye projection type");
 /// v is true only when called from Dispose(); the finalizer passes false.
 /// </summary>
 [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool v) 
+protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) 
 {
-if (v)
+if (disposing)
 {
 // The finally disposes nativeControl even if the native release throws.
 try

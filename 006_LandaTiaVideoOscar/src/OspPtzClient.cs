@@ -13,11 +13,11 @@ ReleaseNative();
 
 
 [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool v) 
+protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) 
 {
 // Both paths release the native client. Only an explicit Dispose also disposes nativeClient, in a
 // finally so it runs even if the release throws.
-if (v)
+if (disposing)
 {
 try
 {

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
-using OE = LandaTia.Core;
 using LandaTia.Video.Interfaces;
 
 namespace LandaTia.Video.Oscar
@@ -46,14 +45,14 @@ namespace LandaTia.Video.Oscar
             this.CriticalDisposeCore();
         }
 
-        protected virtual void raise_PlaybackStateChanged(Object value0, EventArgs value1)
+        protected virtual void raise_PlaybackStateChanged(Object sender, EventArgs e)
         {
             // Copying to a local protects the call from an unsubscribe that happens after the null
             // check.
             var evt = this.playbackStateChanged;
             if (evt != null)
             {
-                evt(value0, value1);
+                evt(sender, e);
             }
         }
 

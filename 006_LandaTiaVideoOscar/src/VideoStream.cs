@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
-using OE = LandaTia.Core;
 using LandaTia.Video.Interfaces;
 
 namespace LandaTia.Video.Oscar
@@ -137,14 +136,14 @@ namespace LandaTia.Video.Oscar
             }
         }
 
-        protected virtual void raise_VideoStatusChanged(Object value0, EventArgs value1)
+        protected virtual void raise_VideoStatusChanged(Object sender, EventArgs e)
         {
             // Reading the field into a local first means an unsubscribe between the null check and
             // the call cannot leave it null.
             var evt = this.videoStatusChanged;
             if (evt != null)
             {
-                evt(value0, value1);
+                evt(sender, e);
             }
         }
 
