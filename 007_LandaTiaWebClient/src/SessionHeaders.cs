@@ -19,11 +19,11 @@ namespace LandaTia.WebClient
 
     public SessionHeaders(string clientName, string clientVersion)
     {
-      string cliendNameAndVersion = String.Format("{0} {1}", clientName, clientVersion);
+      string clientNameAndVersion = String.Format("{0} {1}", clientName, clientVersion);
       headers.AddOrUpdate(SessionHeaders.ClientField, clientName, (key, value) => clientName);
       headers.AddOrUpdate(SessionHeaders.SoftwareVersionField, clientVersion, (key, value) => clientVersion);
       // User-Agent is stored as "name version", for example "App 1.2".
-      headers.AddOrUpdate(HttpRequestHeader.UserAgent.ToString(), cliendNameAndVersion, (key, value) => cliendNameAndVersion);
+      headers.AddOrUpdate(HttpRequestHeader.UserAgent.ToString(), clientNameAndVersion, (key, value) => clientNameAndVersion);
     }
 
     public string SessionId

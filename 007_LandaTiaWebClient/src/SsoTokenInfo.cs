@@ -7,9 +7,9 @@ namespace LandaTia.WebClient
     /// </summary>
     public class SsoTokenInfo
     {
-        public SsoTokenInfo(string hostbase, string token, CookieCollection cookies)
+        public SsoTokenInfo(string hostBase, string token, CookieCollection cookies)
         {
-            HostBase = hostbase;
+            HostBase = hostBase;
             Token = token;
             Cookies = cookies;
         }

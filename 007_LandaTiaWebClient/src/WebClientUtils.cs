@@ -217,8 +217,8 @@ namespace LandaTia.WebClient
                         // item are not seen as new items.
                         if (foundData)
                         {
-                            T variant = deserializer.Deserialize<T>(jsonReader);
-                            observer.OnNext(variant);
+                            T item = deserializer.Deserialize<T>(jsonReader);
+                            observer.OnNext(item);
                         }
                         foundData = true;
                     }
