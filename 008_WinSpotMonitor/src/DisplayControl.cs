@@ -366,8 +366,8 @@ namespace WinSpotMonitor
                if (config.Displays[displayNum].Monitor.Contains(curScreen.DeviceName[curScreen.DeviceName.Length - 1].ToString()))
                 {
                     //set location
-                    displayWindow.Top = (double)curScreen.Bounds.Top / dpiScaleFactor;
-                    displayWindow.Left = (double)curScreen.Bounds.Left / dpiScaleFactor;
+                    displayWindow.Top = curScreen.Bounds.Top / dpiScaleFactor;
+                    displayWindow.Left = curScreen.Bounds.Left / dpiScaleFactor;
                     monitorFound = true;
                 }
             }

@@ -125,8 +125,8 @@ namespace WinSpotMonitor
             {
                 // Get the mouse coordinates
                 var listbox = (System.Windows.Controls.ListBox)sender;
-                var mouseDownPos1 = e.GetPosition(listbox);
-                potentialDragStartPoint = mouseDownPos1;
+                var mouseDownPos = e.GetPosition(listbox);
+                potentialDragStartPoint = mouseDownPos;
             }
         }
 
@@ -141,9 +141,9 @@ namespace WinSpotMonitor
                 return;
 
             var listbox = (System.Windows.Controls.ListBox)sender;
-            var mouseDownPos1 = e.GetPosition(listbox);
+            var mouseDownPos = e.GetPosition(listbox);
                         
-            System.Windows.Vector diff = mouseDownPos1 - potentialDragStartPoint.Value;
+            System.Windows.Vector diff = mouseDownPos - potentialDragStartPoint.Value;
             // Any movement beyond one device-independent unit starts the drag.
             if (diff.Length > 1)
             {

@@ -103,18 +103,18 @@ namespace WinSpotMonitor
                 //create a camera with from our cameraInfo parameters including the position designated.
                 Camera camera = new Camera() {Position = positionNum, Id = myCameraInfo.ID, Name = myCameraInfo.Name};
                 //Find the pick of the camera dropped
-                int pickCamCameras = Cameras.FindIndex(f => f.Id == camera.Id);
+                int droppedCameraIndex = Cameras.FindIndex(f => f.Id == camera.Id);
                 // The camera is already on a different tile. That tile is reset and its entry
                 // removed, so one camera id is shown on one tile only. The new entry goes to the
                 // end of the list.
-                if ((pickCamCameras >= 0) && (pickCamCameras != foundPos))
+                if ((droppedCameraIndex >= 0) && (droppedCameraIndex != foundPos))
                 {
                     //if it did already exist reset it's position to "not defined"
-                    Button divBtn = (Button) this.FindName("camPosition" + Cameras[pickCamCameras].Position);
+                    Button divBtn = (Button) this.FindName("camPosition" + Cameras[droppedCameraIndex].Position);
                     if (divBtn != null)
                         divBtn.Content = (String) this.FindResource("NotDefined");
                     //Remove Camera that was already defined in another position
-                    Cameras.RemoveAt(pickCamCameras);
+                    Cameras.RemoveAt(droppedCameraIndex);
                     //the camera that held this tile is replaced, so its entry goes too
                     Cameras.RemoveAll(f => f.Position == positionNum);
                     //Place it at the end of the list, its been moved to a new position

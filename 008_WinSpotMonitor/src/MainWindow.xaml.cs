@@ -100,7 +100,7 @@ namespace WinSpotMonitor
         public bool AdvancedFormat = false;
 
         private readonly IReactor reactor;
-        private OscarContextContainer oscarContext;
+        private OscarContextContainer oscarContextContainer;
         private IDvrClientManager clientManager;
         private LandaTia.Video.Interfaces.ICloudSession cloudSession;
         private DvrInfoManager dvrInfoManager;
@@ -277,9 +277,9 @@ namespace WinSpotMonitor
         /// The setting is applied immediately if the tray icon exists. The constructor applies it
         /// at startup as well.
         /// </summary>
-        public void UseNotifyIcon(bool e)
+        public void UseNotifyIcon(bool show)
         {
-            showNotifyIcon = e;
+            showNotifyIcon = show;
             if (notifyIcon != null)
             {
                 notifyIcon.Visible = showNotifyIcon;
@@ -318,9 +318,9 @@ namespace WinSpotMonitor
         }
 
         // Toggle display window
-        public void ChangeWindowState(object minimize)
+        public void ChangeWindowState(bool minimize)
         {
-            if ((bool) minimize)
+            if (minimize)
             {
                 Hide();
 
@@ -715,13 +715,13 @@ namespace WinSpotMonitor
                 // displays used.
                 Cleanup();
                 
-                oscarContext = new OscarContextContainer();
+                oscarContextContainer = new OscarContextContainer();
                 // The GPU settings are read only here, when the context is built. That is why Save
                 // marks the connection dirty when they change.
-                oscarContext.OscarContext.GpuEnabled = configData.GPUDecoding;
-                Log.InfoFormat("GpuEnabled: {0}", oscarContext.OscarContext.GpuEnabled);
-                oscarContext.OscarContext.MaxGpuDecoders = configData.GPUDecodingCount;
-                oscarContext.Start();
+                oscarContextContainer.OscarContext.GpuEnabled = configData.GPUDecoding;
+                Log.InfoFormat("GpuEnabled: {0}", oscarContextContainer.OscarContext.GpuEnabled);
+                oscarContextContainer.OscarContext.MaxGpuDecoders = configData.GPUDecodingCount;
+                oscarContextContainer.Start();
 
                 // Authenticate
                 cancelSource = new System.Threading.CancellationTokenSource();
@@ -754,7 +754,7 @@ namespace WinSpotMonitor
                     cloudUriBuilder.Scheme = Uri.UriSchemeHttps;
                     cloudUriBuilder.Port = -1;
 
-                    cloudSession = new CloudSession(oscarContext.OscarContext, cloudUriBuilder.Uri, userAuthenticator.AuthSession, sessionHeaders.SessionId, "stun.videocloud.example");
+                    cloudSession = new CloudSession(oscarContextContainer.OscarContext, cloudUriBuilder.Uri, userAuthenticator.AuthSession, sessionHeaders.SessionId, "stun.videocloud.example");
 
                     if (cloudClientManager == null)
                     {
@@ -777,12 +777,12 @@ namespace WinSpotMonitor
                                                     configData.Username, cloudSession, apiData);
                 dvrInfoManager.UnencryptedPassword = configData.Password;
 
-                oscarContext.OscarContext.StreamTokenRequesterFactory = new StreamTokenRetrieverFactory(dvrInfoManager,
+                oscarContextContainer.OscarContext.StreamTokenRequesterFactory = new StreamTokenRetrieverFactory(dvrInfoManager,
                                                                                                         clientManager,
                                                                                                         taskScheduler,
                                                                                                         timeProvider);
 
-                videoDisplayFactory = new MultiVideoDisplayFactory(oscarContext, cloudSession, taskScheduler);
+                videoDisplayFactory = new MultiVideoDisplayFactory(oscarContextContainer, cloudSession, taskScheduler);
             }
 
 
@@ -1085,10 +1085,10 @@ namespace WinSpotMonitor
         /// </summary>
         private void Cleanup()
         {
-            if(oscarContext != null)
+            if(oscarContextContainer != null)
             {
-                oscarContext.Stop();
-                oscarContext = null;
+                oscarContextContainer.Stop();
+                oscarContextContainer = null;
             }
 
             if(cloudSession != null)
@@ -1187,9 +1187,9 @@ namespace WinSpotMonitor
 
             
             if (Convert.ToBoolean(cmbLocalProtocol.SelectedValue) == true)
-                txtLocalPort.Text = 443.ToString();
+                txtLocalPort.Text = Constants.DEFAULT_HTTPS_PORT.ToString();
             else
-                txtLocalPort.Text = 80.ToString();
+                txtLocalPort.Text = Constants.DEFAULT_HTTP_PORT.ToString();
         }
 
 
@@ -1200,9 +1200,9 @@ namespace WinSpotMonitor
             if (!loadConfigComplete) return;
 
             if (Convert.ToBoolean(cmbProtocol.SelectedValue) == true)
-                txtPort.Text = 443.ToString();
+                txtPort.Text = Constants.DEFAULT_HTTPS_PORT.ToString();
             else
-                txtPort.Text = 80.ToString();
+                txtPort.Text = Constants.DEFAULT_HTTP_PORT.ToString();
         }
     }
 }

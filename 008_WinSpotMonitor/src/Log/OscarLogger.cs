@@ -104,35 +104,35 @@ namespace WinSpotMonitor.Log
             // so log4net settings on "oecore.*" control both sides.
             var logger = log4net.LogManager.GetLogger("oecore." + name);
 
-            var umMsg = new StringBuilder();
-            umMsg.Append('[').Append(name);
+            var logMessage = new StringBuilder();
+            logMessage.Append('[').Append(name);
             // An id of zero or less is left out, giving "[name] message" instead of "[name:id]
             // message".
             if (id > 0)
             {
-                umMsg.Append(':').Append(id);
+                logMessage.Append(':').Append(id);
             }
-            umMsg.Append("] ").Append(message);
+            logMessage.Append("] ").Append(message);
 
             switch (level)
             {
                 case LogLevel.Fatal:
-                    logger.Fatal(umMsg.ToString());
+                    logger.Fatal(logMessage.ToString());
                     break;
                 case LogLevel.Error:
-                    logger.Error(umMsg.ToString());
+                    logger.Error(logMessage.ToString());
                     break;
                 case LogLevel.Warning:
-                    logger.Warn(umMsg.ToString());
+                    logger.Warn(logMessage.ToString());
                     break;
                 // The library's Notice level has no log4net match and is logged as Info.
                 case LogLevel.Notice:
                 case LogLevel.Info:
-                    logger.Info(umMsg.ToString());
+                    logger.Info(logMessage.ToString());
                     break;
                 // Any other level, including Debug, is written as Debug.
                 default:
-                    logger.Debug(umMsg.ToString());
+                    logger.Debug(logMessage.ToString());
                     break;
             }
         }

@@ -103,7 +103,7 @@ namespace WinSpotMonitor.ViewModels.Interfaces
         /// </summary>
         /// <param name="camera"></param>
         /// <param name="streamName"></param>
-        void StartVideoStreaming(ICameraData camera, StreamName streamName, IDvrInfo cameraDvrInf);
+        void StartVideoStreaming(ICameraData camera, StreamName streamName, IDvrInfo cameraDvrInfo);
        
         /// <summary>
         /// updates the stream info for the display of data on the screen for bitrate, framrate and other streaming settings
