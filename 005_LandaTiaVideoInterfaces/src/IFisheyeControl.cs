@@ -4,8 +4,8 @@ using System.Windows;
 namespace LandaTia.Video.Interfaces
 {
     /// <summary>
-    /// Specifies the projection mode determining the appearance of distortion in imgages from a
-    /// fisheye lense.
+    /// Specifies the projection mode determining the appearance of distortion in images from a
+    /// fisheye lens.
     /// </summary>
     public enum FisheyeProjection
     {
