@@ -70,11 +70,11 @@ namespace WinSpotMonitor
         /// </summary>
         public void Disconnect(string uniqueId)
         {
-            var manyKvp = this.dvrInfoMap.Where(m => m.Value != null && m.Value.DvrInfo != null &&
+            var matchingEntries = this.dvrInfoMap.Where(m => m.Value != null && m.Value.DvrInfo != null &&
                                  m.Value.DvrInfo.Dvr != null && 
                                  m.Value.DvrInfo.Dvr.UniqueId().Equals(uniqueId));
 
-            foreach (var kvp in manyKvp)
+            foreach (var kvp in matchingEntries)
             {
                 var dvrInfo = kvp.Value.DvrInfo;
                 dvrInfo.Cameras.Clear();
@@ -213,8 +213,6 @@ namespace WinSpotMonitor
                 {
                     try
                     {
-                        var creds = dvr.Credentials;
-
                         var connectionTypeTask = cloudSession.ConnectToDevice(dvr.CloudId, dvr.CompanyId);
 
                         // On timeout the attempt is abandoned without cancelling, and
@@ -308,7 +306,7 @@ namespace WinSpotMonitor
         /// </summary>
         private void AddDvr(Dvr dvr)
         {
-            Dvr nativeDvr = new Dvr(dvr.DvrId) { CloudId = dvr.CloudId };
+            Dvr keyDvr = new Dvr(dvr.DvrId) { CloudId = dvr.CloudId };
             if (this.apiData.Devices.Devices != null && !string.IsNullOrEmpty(dvr.CloudId))
             {
                 DeviceDef device = apiData.Devices.Devices.FirstOrDefault(w => w.ID == dvr.CloudId);
@@ -317,7 +315,7 @@ namespace WinSpotMonitor
                     dvr.ConnectionSettings = device.ConnectionSettings;
                 }
             }
-            this.dvrInfoMap.Add(nativeDvr.UniqueId(), new DvrInfoData(new DvrInfo(dvr)));
+            this.dvrInfoMap.Add(keyDvr.UniqueId(), new DvrInfoData(new DvrInfo(dvr)));
         }
 
         /// <summary>
