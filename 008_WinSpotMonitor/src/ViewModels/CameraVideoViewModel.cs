@@ -237,8 +237,7 @@ namespace WinSpotMonitor.ViewModels
                     // This replaces or resets the current camera and computes StreamInfo before
                     // the permission check below reads it.
                     PrepareForFutureStreaming(newCamera, streamName, cameraDvrInfo);
-                    bool connectionAvailable = HasDvrVideoPermission();
-                    if (videoPane != null && StreamInfo != null && connectionAvailable)
+                    if (videoPane != null && StreamInfo != null && HasDvrVideoPermission())
                     {
                         StartStreamingDisplay();
                     }
@@ -500,10 +499,9 @@ namespace WinSpotMonitor.ViewModels
 
         private bool HasDvrVideoPermission()
         {
-            bool hasStream = StreamInfo != null;
             // Live view needs a DVR, a resolved stream and the view-live permission; all three are
             // required.
-            return DvrInfo != null && hasStream && DvrInfo.HasViewLivePermission;
+            return DvrInfo != null && StreamInfo != null && DvrInfo.HasViewLivePermission;
         }
 
         private void StartStreamingDisplay()
@@ -713,7 +711,7 @@ namespace WinSpotMonitor.ViewModels
                 {
                     EventNotifier.NotifyEvent(this, VideoDisplayStateChanged, new VideoDisplayStateEventArgs(camera.Id, VideoDisplayState.VideoHidden));
                     // The id is kept because camera is set to null before CameraRemoved is raised.
-                    var tempCamera = camera.Id;
+                    var removedCameraId = camera.Id;
                     Disconnect();
                     ClearError();
 
@@ -724,7 +722,7 @@ namespace WinSpotMonitor.ViewModels
                     dvrInfoManager.UnregisterStatusChanged(DvrInfo.Dvr,OnDvrStatusChanged);
                     DvrInfo = null;
                     NotifyAllPropertiesChanged();
-                    EventNotifier.NotifyEvent(this, CameraRemoved, tempCamera);
+                    EventNotifier.NotifyEvent(this, CameraRemoved, removedCameraId);
                 }
             }
         }
