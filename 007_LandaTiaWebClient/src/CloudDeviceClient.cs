@@ -123,6 +123,8 @@ namespace LandaTia.WebClient
             private string contentType;
             private IWebServiceRequest innerRequest;
             private MemoryStream body;
+            // Each wrapper keeps its own header set, replayed onto every inner request it builds,
+            // including the one built after a re-login.
             private readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>();
 
             public CloudDeviceRequest(CloudDeviceClient client, string method, RequestType type, string relativeUrl)
@@ -131,9 +133,6 @@ namespace LandaTia.WebClient
                 this.method = method;
                 this.type = type;
                 this.relativeUrl = relativeUrl;
-                // Each wrapper keeps its own header set, replayed onto every inner request it
-                // builds, including the one built after a re-login.
-                requestHeaders.Clear();
             }
 
             public string ContentType
