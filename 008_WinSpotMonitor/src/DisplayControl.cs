@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Data.SqlTypes;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
@@ -14,7 +13,6 @@ using WinSpotMonitor.Interfaces;
 using WinSpotMonitor.Model;
 using WinSpotMonitor.ViewModels;
 using WinSpotMonitor.ViewModels.Interfaces;
-using System.Security.Cryptography;
 using log4net;
 using System.Windows.Forms;
 using System.Threading;

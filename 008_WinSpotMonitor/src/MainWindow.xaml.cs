@@ -28,7 +28,6 @@ using Microsoft.Win32;
 using log4net;
 using System.Drawing;
 using System.Timers;
-using System.Runtime.Remoting.Lifetime;
 using LandaTia.Core.Network;
 using LandaTia.Core.Exec;
 using WinSpotMonitor.Network;
