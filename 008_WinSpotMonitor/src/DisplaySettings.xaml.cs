@@ -41,7 +41,7 @@ namespace WinSpotMonitor
             }
             cmbMonitors.SelectedIndex = 0;
             cmbStreamQuality.ItemsSource = constants.StreamQualityOptions;
-            cmbStreamQuality.SelectedValue = "Auto - Default";
+            cmbStreamQuality.SelectedValue = Constants.DEFAULT_STREAM_QUALITY;
             cmbFillMode.ItemsSource = constants.FillModeOptions;
             cmbFillMode.DisplayMemberPath = "Name";
             cmbFillMode.SelectedValuePath = "Value";

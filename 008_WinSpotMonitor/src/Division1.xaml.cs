@@ -55,10 +55,10 @@ namespace WinSpotMonitor
             foreach (Camera cameraToSet in Cameras)
             {
                 //if stream quality auto default set to highest quality
-                if (StreamQuality == "Auto - Default")
+                if (StreamQuality == Constants.DEFAULT_STREAM_QUALITY)
                 {                    
                     // The single tile fills the whole screen, so "Auto - Default" maps to "high".
-                    cameraToSet.StreamName = "high";
+                    cameraToSet.StreamName = Constants.CAM_STREAM_HIGH;
                 }
                 else
                 {

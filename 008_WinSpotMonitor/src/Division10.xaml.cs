@@ -35,12 +35,12 @@ namespace WinSpotMonitor
             {
                 // In automatic mode positions 1 and 2 get "high" because each spans two rows and
                 // two columns. The eight single tiles get "low".
-                if (StreamQuality == "Auto - Default")
+                if (StreamQuality == Constants.DEFAULT_STREAM_QUALITY)
                 {
                     if (cam.Position == "1" || cam.Position == "2")
-                        cam.StreamName = "high";
+                        cam.StreamName = Constants.CAM_STREAM_HIGH;
                     else
-                        cam.StreamName = "low";
+                        cam.StreamName = Constants.CAM_STREAM_LOW;
                 }
                 else
                 {

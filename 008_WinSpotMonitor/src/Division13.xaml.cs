@@ -41,12 +41,12 @@ namespace WinSpotMonitor
                 // In automatic mode only position 6 gets "high", because it is the one tile
                 // spanning two rows and two columns. Any other value is used as the stream name
                 // for every camera.
-                if (StreamQuality == "Auto - Default")
+                if (StreamQuality == Constants.DEFAULT_STREAM_QUALITY)
                 {
                     if (cam.Position == "6")
-                        cam.StreamName = "high";
+                        cam.StreamName = Constants.CAM_STREAM_HIGH;
                     else
-                        cam.StreamName = "low";
+                        cam.StreamName = Constants.CAM_STREAM_LOW;
                 }
                 else
                 {

@@ -35,9 +35,9 @@ namespace WinSpotMonitor
             {
                 // Every tile in this grid is the same size, so automatic mode gives every camera
                 // "low".
-                if (StreamQuality == "Auto - Default")
+                if (StreamQuality == Constants.DEFAULT_STREAM_QUALITY)
                 {
-                    cam.StreamName = "low";
+                    cam.StreamName = Constants.CAM_STREAM_LOW;
                 }
                 else
                 {

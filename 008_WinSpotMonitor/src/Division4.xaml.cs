@@ -56,9 +56,9 @@ namespace WinSpotMonitor
             {
                 // In the two-by-two grid every tile is a quarter of the screen, and "Auto -
                 // Default" maps all cameras to "low". Any other value is copied as is.
-                if (StreamQuality == "Auto - Default")
+                if (StreamQuality == Constants.DEFAULT_STREAM_QUALITY)
                 {                    
-                    cameraToSet.StreamName = "low";
+                    cameraToSet.StreamName = Constants.CAM_STREAM_LOW;
                 }
                 else
                 {

@@ -57,19 +57,19 @@ namespace WinSpotMonitor
             {
                 // Under "Auto - Default" the quality follows the tile size. Any other value is
                 // copied into StreamName for every camera.
-                if (StreamQuality == "Auto - Default")
+                if (StreamQuality == Constants.DEFAULT_STREAM_QUALITY)
                 {
                     //Based on the division layout and camera position set it to a particular stream volume
                     if (cameraToSet.Position == "1" || cameraToSet.Position == "2" || cameraToSet.Position == "3")
                     {
                         // Tiles 1 to 3 each span two rows and two columns, a quarter of the
                         // screen.
-                        cameraToSet.StreamName = "high";
+                        cameraToSet.StreamName = Constants.CAM_STREAM_HIGH;
                     }
                     else
                     {
                         // Tiles 4 to 7 each take one cell of the four-by-four grid.
-                        cameraToSet.StreamName = "low";
+                        cameraToSet.StreamName = Constants.CAM_STREAM_LOW;
                     }
                 }
                 else

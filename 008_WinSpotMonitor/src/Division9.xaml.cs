@@ -57,9 +57,9 @@ namespace WinSpotMonitor
             {
                 // In a nine-tile grid every tile is small, so "Auto - Default" maps every camera
                 // to "low". Any other value is copied as is into StreamName.
-                if (StreamQuality == "Auto - Default")
+                if (StreamQuality == Constants.DEFAULT_STREAM_QUALITY)
                 {                    
-                    cameraToSet.StreamName = "low";
+                    cameraToSet.StreamName = Constants.CAM_STREAM_LOW;
                 }
                 else
                 {

@@ -152,7 +152,7 @@ namespace WinSpotMonitor
         {
             Delay = 15;
             Division = "4 Camera Division";
-            StreamQuality = "Auto - Default";
+            StreamQuality = Constants.DEFAULT_STREAM_QUALITY;
             FillMode = 1;
             Cameras = new List<Camera>();
         }

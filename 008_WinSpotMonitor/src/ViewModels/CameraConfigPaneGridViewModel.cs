@@ -76,10 +76,10 @@ namespace WinSpotMonitor.ViewModels
             {
                 // Auto gives panes that span more than one cell the high stream and all other
                 // panes the division's default stream.
-                if (streamQuality == "Auto - Default")
+                if (streamQuality == Constants.DEFAULT_STREAM_QUALITY)
                 {
                     if (icpViewModel.IsSpanning())
-                        icpViewModel.SetStreamQuality("high");
+                        icpViewModel.SetStreamQuality(Constants.CAM_STREAM_HIGH);
                     else
                         icpViewModel.SetStreamQuality(divisionItemViewModel.Division.DefaultStream);
                 }
