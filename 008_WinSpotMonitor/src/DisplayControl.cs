@@ -281,8 +281,8 @@ namespace WinSpotMonitor
                 currentHost.Port = config.Port;
                 if (config.ConnectionType == ConnectType.Localhost)
                 {
-                    currentHost.HostName = "127.0.0.1";
-                    currentHost.ResolvedIpAddress = "127.0.0.1";
+                    currentHost.HostName = Constants.LOCAL_HOST;
+                    currentHost.ResolvedIpAddress = Constants.LOCAL_HOST;
                 }
                 else
                 {

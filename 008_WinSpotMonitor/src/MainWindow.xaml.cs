@@ -842,12 +842,12 @@ namespace WinSpotMonitor
                     // This marks a different recorder when the saved address was not loopback or
                     // the saved connection was cloud. Going from a local network recorder to this
                     // PC therefore clears panes.
-                    if (configData.IpAddress.Equals("127.0.0.1") == false || configData.ConnectionType == ConnectType.Cloud)
+                    if (configData.IpAddress.Equals(Constants.LOCAL_HOST) == false || configData.ConnectionType == ConnectType.Cloud)
                         newRecorder = true;
 
                     // "This PC" always connects to the loopback address. Only the port, protocol
                     // and credentials come from the form.
-                    deviceClient = clientFactory.CreateDirectClient("127.0.0.1", Convert.ToInt32(txtLocalPort.Text), Convert.ToBoolean(cmbLocalProtocol.SelectedValue), new DotNetCredential(txtUsername.Text, txtPassword.Password));
+                    deviceClient = clientFactory.CreateDirectClient(Constants.LOCAL_HOST, Convert.ToInt32(txtLocalPort.Text), Convert.ToBoolean(cmbLocalProtocol.SelectedValue), new DotNetCredential(txtUsername.Text, txtPassword.Password));
                     await apiData.GetCameras(deviceClient);
                 }
                 else if (chkLocalNetwork.IsChecked == true)

@@ -153,7 +153,7 @@ namespace WinSpotMonitor
             Delay = 15;
             Division = "4 Camera Division";
             StreamQuality = Constants.DEFAULT_STREAM_QUALITY;
-            FillMode = 1;
+            FillMode = Constants.DEFAULT_FILL_MODE;
             Cameras = new List<Camera>();
         }
 

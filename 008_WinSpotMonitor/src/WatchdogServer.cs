@@ -41,7 +41,7 @@ namespace WinSpotMonitor
             ParentWindow = parentWindow;
             // Bound to the loopback address only, so the watchdog is reachable solely from this
             // machine.
-            TcpListener server = new TcpListener(IPAddress.Parse("127.0.0.1"), listenPort);
+            TcpListener server = new TcpListener(IPAddress.Parse(Constants.LOCAL_HOST), listenPort);
 
             // Start listening for client requests.
             server.Start();
