@@ -10,13 +10,10 @@ namespace LandaTia.Video
     {
         OscarContext oscarContext;
         Thread reactorThread;
-        bool started;
 
         public OscarContextContainer()
         {
-            // The context's Run blocks until Stop, so it gets a thread of its own.
             oscarContext = new OscarContext();
-            reactorThread = new Thread(oscarContext.Run) { IsBackground = true, Name = "OscarContext" };
         }
         
         public IOscarContext OscarContext
@@ -31,25 +28,24 @@ namespace LandaTia.Video
 
         public void Start()
         {
-            // The flag stops a second Start from reaching Thread.Start, which would throw because
-            // a thread can run only once; Stop leaves a fresh thread for the next Start.
-            if (!started)
+            // The context's Run blocks until Stop, so each Start gives it a thread of its own; a
+            // second Start while that thread runs does nothing.
+            if (reactorThread == null)
             {
+                reactorThread = new Thread(oscarContext.Run) { IsBackground = true, Name = "OscarContext" };
                 reactorThread.Start();
-                started = true;
             }
         }
 
         public void Stop()
         {
-            if (started)
+            if (reactorThread != null)
             {
                 // The context has to be stopped before the Join, otherwise the reactor thread
                 // would never return and Join would block forever.
                 oscarContext.Stop();
                 reactorThread.Join();
-                reactorThread = new Thread(oscarContext.Run) { IsBackground = true, Name = "OscarContext" };
-                started = false;
+                reactorThread = null;
             }
         }
 
