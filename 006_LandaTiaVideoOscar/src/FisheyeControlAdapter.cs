@@ -190,7 +190,7 @@ throw new OscarException("Unsupported fisheye projection type");
 }
 
 /// <summary>
-/// v is true only when called from Dispose(); the finalizer passes false.
+/// disposing is true only when called from Dispose(); the finalizer passes false.
 /// </summary>
 [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
 protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) 
